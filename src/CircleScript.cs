@@ -289,9 +289,9 @@ public class CircleScript : MonoBehaviour
                     Random.insideUnitCircle * (circle.localScale.x / 2 - circleSize / 2) + lastPoints;
 
                 PhotonDebugger.IncrementNumberOfMessages("circle");
-                view.RPC("StartCircleShrinkToPoints", RpcTarget.All, circlePoints);
-                // The master shrinks through this awaited call while its own RPC also starts a
-                // second shrink on it; the loop waits only for this one.
+                view.RPC("StartCircleShrinkToPoints", RpcTarget.Others, circlePoints);
+                // The others shrink when the RPC arrives; the master shrinks through this awaited
+                // call only.
                 yield return StartCoroutine(ShrinkCircleToPoints(circlePoints));
             }
             else if (!PhotonNetwork.IsConnected)
@@ -419,7 +419,7 @@ public class CircleScript : MonoBehaviour
                     Random.insideUnitCircle * (circle.localScale.x / 2 - circleSize / 2) + lastPoints;
 
                 PhotonDebugger.IncrementNumberOfMessages("circle");
-                view.RPC("StartCircleShrinkToPoints", RpcTarget.All, circlePoints);
+                view.RPC("StartCircleShrinkToPoints", RpcTarget.Others, circlePoints);
                 yield return StartCoroutine(ShrinkCircleToPoints(circlePoints));
             }
             else if (!PhotonNetwork.IsConnected)

@@ -38,7 +38,7 @@ public class GameGenerator : MonoBehaviour
 
         if (CheckForAssets())
         {
-            GenerateSeed();
+            oldSeed = GenerateSeed();
 
             if (view && PhotonNetwork.IsConnected)
             {
@@ -67,6 +67,7 @@ public class GameGenerator : MonoBehaviour
             {
                 GetRoomSeed();
             }
+            else SetRandomSeed(oldSeed, "");
         }
 
         yield return null;

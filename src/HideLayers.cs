@@ -24,7 +24,15 @@ public class HideLayers : MonoBehaviour
 		}
 	}
 
+	// Like HideChildGameObjects: outside the game's own scenes the children are locked and hidden
+	// from the Hierarchy; in those scenes they show again.
 	void LockAndHide()
 	{
+		string scene = SceneManager.GetActiveScene().name;
+		bool gameScene = scene == "Launcher" || scene == "GameIsland" || scene == "Esports Launcher";
+		foreach (Transform child in transform)
+		{
+			child.gameObject.hideFlags = gameScene ? HideFlags.None : HideFlags.HideInHierarchy | HideFlags.NotEditable;
+		}
 	}
 }

@@ -54,6 +54,25 @@ public class ItemBase : MonoBehaviourPunCallbacks
     [HideInInspector] public Rigidbody rBody { get; protected set; }
     [HideInInspector] public PlayerBase OwnerPB { get; protected set; }
 
+    // The local player standing at the item picks it up with E into the first free slot of 0-4.
+    private void OnTriggerStay(Collider other)
+    {
+        PlayerBase _pb = other.GetComponent<PlayerBase>();
+        if (inInventory || !_pb || _pb.IsNetworkPlayer() || _pb.Defeated || !Input.GetKeyDown(KeyCode.E) || _pb.Inventory.IndexOf(null) < 0)
+            return;
+        inInventory = true;
+        OwnerPB = _pb;
+        myOwner = _pb.gameObject;
+        sphereCollider.enabled = false;
+        transform.parent = _pb.RightHand;
+        transform.localPosition = Vector3.zero;
+        transform.localEulerAngles = Vector3.zero;
+        _pb.Inventory[_pb.Inventory.IndexOf(null)] = gameObject;
+        gameObject.SetActive(false);
+        if (_pb.Inventory[_pb.activeItemNum] == gameObject)
+            _pb.SetActiveItem(gameObject);
+    }
+
     public void Awake()
     {
         isEquipped = false;

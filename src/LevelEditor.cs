@@ -4,9 +4,7 @@ using System.IO;
 using System.Collections.Generic;
 using System.Linq;
 using TMPro;
-using Dreamteck;
 using System;
-using Dreamteck.Splines;
 using UnityEngine.UI;
 using Photon.Pun;
 
@@ -217,7 +215,7 @@ public class LevelEditor : MonoBehaviour
         {
             if (child.GetComponent<WandScript>())
             {
-                Destroy(child);
+                Destroy(child.gameObject);
             }
             else
             {

@@ -256,9 +256,10 @@ public class LootChestScript : MonoBehaviour
                 {
                     PhotonDebugger.IncrementNumberOfMessages("open chest");
                     // The animation plays here. ReleaseTheItems is then reached through the
-                    // generator's RPC handling.
-                    photonView.RPC("ChestOpened", RpcTarget.OthersBuffered, chestIndex, photon.ViewID);
+                    // generator's RPC handling, on this client too.
+                    photonView.RPC("ChestOpened", RpcTarget.AllBuffered, chestIndex, photon.ViewID);
                 }
+                else ReleaseTheItems();
             }
         }
     }

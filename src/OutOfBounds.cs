@@ -25,9 +25,9 @@ public class OutOfBounds : MonoBehaviour
             if (SceneManager.GetActiveScene().name == "GameIsland")
             {
                 col.gameObject.GetComponent<PlayerBase>().OutOfBounds = true;
-                // The OutOfBounds flag is set before Health, so whatever reacts to the health drop
-                // can already see the cause.
-                col.gameObject.GetComponent<PlayerBase>().Health = -100f;
+                // The OutOfBounds flag is set before the damage, so the defeat that follows can
+                // already see the cause.
+                col.gameObject.GetComponent<PlayerBase>().DoDamage(float.MaxValue);
                 return;
             }
 

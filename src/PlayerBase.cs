@@ -488,7 +488,7 @@ public class PlayerBase : MonoBehaviourPunCallbacks
 
     void HandleInventoryInputs()
     {
-        if(!Input.anyKeyDown)
+        if(!Input.anyKeyDown && Input.GetAxisRaw("Mouse ScrollWheel") == 0f)
             return;
         AnimationWheel.emoteActive = false;
         // Build Wand - Q
@@ -1229,7 +1229,7 @@ public class PlayerBase : MonoBehaviourPunCallbacks
             if(photonView.IsMine && PhotonNetwork.IsConnected)
             {
                 photonView.RPC("PlayerDefeated", RpcTarget.AllViaServer,
-                    (_attacker) ? _attacker.photonView.ViewID : -1, photonView.ViewID);
+                    photonView.ViewID, (_attacker) ? _attacker.photonView.ViewID : -1);
             }
 
             HandleDefeat();
@@ -1354,14 +1354,14 @@ public class PlayerBase : MonoBehaviourPunCallbacks
                 {
                     PhotonDebugger.IncrementNumberOfMessages("drop item");
                     _itemView.RPC("DropItem",
-                        RpcTarget.AllViaServer, photonView.Owner.ActorNumber,
+                        RpcTarget.Others, photonView.Owner.ActorNumber,
                         _itemView.ViewID, _forceMagnitude, _direction);
                 }
                 else
                 {
                     PhotonDebugger.IncrementNumberOfMessages("drop item stack");
                     _itemView.RPC("DropItemStack",
-                        RpcTarget.AllViaServer, photonView.Owner.ActorNumber,
+                        RpcTarget.Others, photonView.Owner.ActorNumber,
                         _itemView.ViewID, 0.0f, Vector3.zero, _script.stackNumber);
                 }
             }

@@ -69,8 +69,8 @@ public static class PlayfabCloudScriptAPI
     static void OnErrorShared(PlayFabError error)
     {
         DebugChannelSO.OverrideRaise(
-            sender: nameof(PlayfabCloudScriptAPI), 
-            message: new string[] {
+            _sourceType: nameof(PlayfabCloudScriptAPI), 
+            _messages: new string[] {
             $"Error from {nameof(PlayfabCloudScriptAPI)}.{nameof(OnErrorShared)}" , 
             error.GenerateErrorReport()}, 
             new Color(1f, 0.5f, 0.1f) , 

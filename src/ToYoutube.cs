@@ -50,6 +50,7 @@ public class ToYoutube : MonoBehaviour
 	private static extern void OpenNewTab(string url);
 
     public void openIt(string url) {
+        Application.OpenURL(url);
     }
 
 }

@@ -1224,8 +1224,10 @@ namespace BattleRoyale.Spells
 
             m_vertVel = 0f;
 
-            // The dictionary is replaced, dropping pending ticks from the previous use.
+            // The dictionary is replaced and the ticked list emptied, dropping pending ticks from
+            // the previous use.
             m_damageTimers = new Dictionary<GameObject, float>();
+            m_timedObjects.Clear();
 
             // Reset audio
             ResetSpellAudio();
