@@ -20,7 +20,7 @@ public class ItemDisplays : MonoBehaviour
 
     public void UpdateAmount(PotionScript _potion)
     {
-        PlayerBase _owner = playerBase ? playerBase : _potion.OwnerPB;
+        PlayerBase _owner = _potion.OwnerPB ? _potion.OwnerPB : playerBase;
         int _slot = _owner ? _owner.Inventory.IndexOf(_potion.gameObject) : -1;
         if (_slot >= 0 && _slot < slotTexts.Length && slotTexts[_slot])
             slotTexts[_slot].text = _potion.stackNumber > 0 ? _potion.stackNumber.ToString() : "";

@@ -188,10 +188,12 @@ public class BuildingTests : World
         GameObject target;
         if (kind == "tinkercad")
         {
-            target = Make("Tinkercad Tree", typeof(Tinkercad), typeof(MaterialDrainValue));
+            target = Make("Tinkercad Tree");
             target.transform.position = new Vector3(0, 6, 15);
             foreach (var (c, x) in new[] { (Color.green, -3f), (Color.yellow, 7f) })
                 Box("Part", new Vector3(x, 6, 15), new Vector3(10, 10, 10), Mat("Part", c)).transform.SetParent(target.transform);
+            target.AddComponent<Tinkercad>();
+            target.AddComponent<MaterialDrainValue>();
         }
         else
         {
@@ -301,10 +303,14 @@ public class BuildingTests : World
     }
 
     [Fact]
-    public void AnRpcArrivingWhileTheGridIsBuiltIsAppliedOnceItIsReady()
+    public void WhileTheGridIsBuiltThePlayerIsLoadingAndRpcsWait()
     {
+        PhotonNetwork.ConnectUsingSettings();
+        PhotonNetwork.CreateRoom("island");
         MakeIsland(false);
         gridHandler.StartCoroutine(gridHandler.InitializeGrid());
+        // The room sees this player loading (StartMatch and CircleScript wait for it).
+        Assert.Equal(true, PhotonNetwork.LocalPlayer.CustomProperties["loading"]);
         PhotonStandIn.Deliver(build.GetComponent<PhotonView>(), "NetworkBuiltObjects",
             new[] { 70 }, new[] { 90f }, new byte[] { 0 }, new[] { 70 }, new[] { 40f }, new int[0], new float[0]);
         Assert.True(GridHandler.initializing);
@@ -312,6 +318,7 @@ public class BuildingTests : World
 
         Frames(6);
         Assert.False(GridHandler.initializing);
+        Assert.Equal(false, PhotonNetwork.LocalPlayer.CustomProperties["loading"]);
         GameObject block = grid.GetNode(70).block;
         Assert.Equal(90, block.transform.eulerAngles.y, 0.01);
         Assert.Equal(60f, block.GetComponent<BlockHealth>().health);

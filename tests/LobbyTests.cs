@@ -34,6 +34,8 @@ public class LobbyTests : World
         SceneManager.LoadScene("Launcher");
     }
 
+    public override void Dispose() { GridHandler.initializing = false; }
+
     static GameObject Child(GameObject parent, string name, params Type[] components)
     {
         var go = new GameObject(name);

@@ -35,6 +35,14 @@ public class MatchTests : World
         SceneManager.LoadScene("GameIsland");
     }
 
+    // the statics a scene leaves behind
+    public override void Dispose()
+    {
+        GridHandler.initializing = false;
+        StartMatch.matchStarted = false;
+        MapScript.toggleMap = false;
+    }
+
     static GameObject Tagged(string tag, params Type[] components)
     {
         var go = Make(tag, components);
@@ -87,6 +95,7 @@ public class MatchTests : World
         spectator = manager.GetComponent<SpectatorController>();
         stormTime = manager.GetComponent<CircleTimeDisplay>();
         stormTime.circleTimeText = Text("Storm Time");
+        manager.GetComponent<PlayersRemainingDisplay>().playersRemainingSpectatorText = Text("Remaining");
     }
 
     // The networked "player" prefab: PlayerBase with its bones, beam and build wand, a map marker and a name tag.
@@ -216,7 +225,9 @@ public class MatchTests : World
     {
         EngineHost.RegisterResource("player", EngineHost.MakePrefab(Tagged("Player", typeof(PhotonView))));
         Connect(spectating: how == "spectator");
-        var bob = Seat(2, "bob", "loading", true);
+        // from the lobby, where each player's PlayerBase marked itself remaining
+        PhotonNetwork.LocalPlayer.SetCustomProperties(new Hashtable { { "remaining", how != "spectator" } });
+        var bob = Seat(2, "bob", "loading", true, "remaining", true);
         var start = MakeStartMatch();
         EngineHost.RunSeconds(2f);
         Assert.True(start.StaticLoadingScreen.activeSelf);
@@ -266,6 +277,7 @@ public class MatchTests : World
         Assert.True(spectator.IsCurrentlySpectatingPlayer());
         Assert.Equal(bobs.transform.position + Vector3.up, pivot.position);
         Assert.True(canvases.spectatorCanvas.activeSelf);
+        Assert.Equal("2", manager.GetComponent<PlayersRemainingDisplay>().playersRemainingSpectatorText.text);
         Assert.False(round.IsRoundOver());
 
         carol.SetCustomProperties(new Hashtable { { "remaining", false } });
