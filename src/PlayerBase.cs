@@ -488,7 +488,7 @@ public class PlayerBase : MonoBehaviourPunCallbacks
 
     void HandleInventoryInputs()
     {
-        if(!Input.anyKeyDown)
+        if(!Input.anyKeyDown && Input.GetAxisRaw("Mouse ScrollWheel") == 0f)
             return;
         AnimationWheel.emoteActive = false;
         // Build Wand - Q

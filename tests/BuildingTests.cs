@@ -200,8 +200,11 @@ public class BuildingTests : World
             bool llama = kind.StartsWith("llama");
             target = llama ? Box("Llama", new Vector3(0, 6, 15), new Vector3(10, 10, 10), Mat("Wool", Color.white))
                 : Box("Crate", new Vector3(0, 6, 15), new Vector3(10, 10, 10), Mat("Red", Color.red), Mat("Blue", Color.blue));
+            target.SetActive(false);
             if (llama) target.AddComponent<Llama>();
+            else target.AddComponent<ColorChanger>().colorChangeMat = Mat("ColorChangerMat", Color.white);
             target.AddComponent<MaterialDrainValue>();
+            target.SetActive(true);
         }
         if (held > 0) player.BuildEnergies.list.Add(new Energy(colours[0], held));
         EnterBuildMode();
@@ -282,6 +285,7 @@ public class BuildingTests : World
         PhotonStandIn.SentRpcs.Clear();
 
         AimDown(2.5f, 2.5f);
+        Press(KeyCode.R);   // a quarter turn
         EngineHost.HoldKey(KeyCode.H);
         build.AddHealthUpdate(0, 10);
         build.AddHealthUpdate(0, 15);
@@ -293,6 +297,7 @@ public class BuildingTests : World
         Assert.Equal(RpcTarget.All, rpc.Target);
         int index = grid.GetNodeAtPosition(new Vector3(2.5f, 2.5f, 2.5f)).index;
         Assert.Equal(new[] { index }, (int[])rpc.Args[0]);
+        Assert.Equal(90, ((float[])rpc.Args[1])[0], 0.01);
         Assert.Equal(new[] { 0 }, (int[])rpc.Args[3]);
         Assert.Equal(new[] { 25f }, (float[])rpc.Args[4]);
         Assert.Equal(0.3, ((float[])rpc.Args[6])[0], 0.0001);
@@ -334,9 +339,9 @@ public class BuildingTests : World
         GameObject block = grid.GetNode(5).block;
         PhotonStandIn.Deliver(build.GetComponent<PhotonView>(), "NetworkBuiltObjects",
             new int[0], new float[0], new byte[0], new[] { 5 }, new[] { damage }, new int[0], new float[0]);
-        Frames(1);
-
-        Assert.Equal(breaks, block == null);
+        // The node is free at once; the block is gone at the frame's end.
         Assert.Equal(breaks, !grid.GetNode(5).InUse(BlockType.Floor, Direction.Down));
+        Frames(1);
+        Assert.Equal(breaks, block == null);
     }
 }

@@ -64,7 +64,7 @@ public class MatchTests : World
     // The island's ground, cameras, HUD and Game Manager.
     void BuildIsland()
     {
-        Make("Ground", typeof(BoxCollider)).transform.localScale = new Vector3(1000, 1, 1000);
+        Make("Ground", typeof(BoxCollider)).transform.localScale = new Vector3(1100, 1, 1100);
         menuCamera = Make("Menu Camera", typeof(Rotate)).GetComponent<Rotate>();
         var cam = Child(menuCamera.gameObject, "Main Camera", typeof(Camera), typeof(AudioManager));
         cam.tag = "MainCamera";

@@ -12,14 +12,13 @@ public abstract class PlayerScene : World
 {
     protected readonly PlayerBase player;
     protected readonly ItemDisplays displays;
-    protected readonly List<string> exceptions = new List<string>();
+    protected readonly List<string> exceptions = new List<string>(), errors = new List<string>();
 
     protected PlayerScene()
     {
-        Application.logMessageReceived += (msg, trace, type) => { if (type == LogType.Exception) exceptions.Add(msg); };
+        Application.logMessageReceived += (msg, trace, type) => { if (type == LogType.Exception) exceptions.Add(msg); if (type == LogType.Error) errors.Add(msg); };
         var ground = Make("Ground", typeof(BoxCollider));
         ground.layer = LayerMask.NameToLayer("Environment");
-        ground.tag = "Environment";
         ground.transform.position = new Vector3(0, -0.5f, 0);
         ground.transform.localScale = new Vector3(200, 1, 200);
         var cam = Make("Main Camera", typeof(Camera), typeof(AudioManager));

@@ -41,7 +41,8 @@ namespace UnityEngine
         public static void RunFrames(int count, float deltaTime = 0.02f) { for (int i = 0; i < count; i++) RunFrame(deltaTime); }
         public static void RunSeconds(float seconds, float deltaTime = 0.02f) { RunFrames((int)Math.Ceiling(seconds / deltaTime - 1e-4), deltaTime); }
 
-        // Takes go and its children out of the scene: an asset that gets no messages and is not found.
+        // Takes go and its children out of the scene (enabled scripts get OnDisable as they leave): an asset that
+        // gets no messages and is not found.
         public static GameObject MakePrefab(GameObject go)
         {
             Transform p = go.m_Transform.m_Parent;
@@ -52,7 +53,7 @@ namespace UnityEngine
                 s_Assets.Add(g);
                 g.m_Asset = true;
                 StopRoutines(r => ReferenceEquals(r.m_Owner.m_GameObject, g));
-                foreach (MonoBehaviour mb in g.m_Comps.OfType<MonoBehaviour>()) mb.m_On = false;
+                foreach (MonoBehaviour mb in g.m_Comps.OfType<MonoBehaviour>().Where(m => m.m_On)) { mb.m_On = false; Call(mb, "OnDisable"); }
             }
             return go;
         }
