@@ -20,7 +20,6 @@ namespace UnityEngine
             set { Component c = this as Component; if ((object)c != null && (object)c.m_GameObject != null) c.m_GameObject.name = value; else m_Name = value; }
         }
         public HideFlags hideFlags { get; set; }
-        public int GetInstanceID() { return m_Id; }
         public override string ToString() { return name + " (" + GetType().FullName + ")"; }
         internal Object ShallowCopy() { Object o = (Object)MemberwiseClone(); o.m_Id = ++s_NextId; return o; }
 
@@ -50,7 +49,6 @@ namespace UnityEngine
         internal bool m_ActiveSelf = true, m_Asset;
         string m_Tag = "Untagged";
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, null) { }
         public GameObject(string name, params Type[] components)
         {
@@ -90,12 +88,10 @@ namespace UnityEngine
         public T GetComponent<T>() { return m_Comps.OfType<T>().FirstOrDefault(); }
         public Component GetComponent(Type type) { return m_Comps.FirstOrDefault(c => type.IsInstanceOfType(c)); }
         public T[] GetComponents<T>() { return m_Comps.OfType<T>().ToArray(); }
-        public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
-        public T GetComponentInChildren<T>(bool includeInactive) { return Of<T>(Tree(), includeInactive).FirstOrDefault(); }
+        public T GetComponentInChildren<T>() { return Of<T>(Tree(), false).FirstOrDefault(); }
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return Of<T>(Tree(), includeInactive).ToArray(); }
-        public T GetComponentInParent<T>() { return GetComponentInParent<T>(false); }
-        public T GetComponentInParent<T>(bool includeInactive) { return Of<T>(Up(), includeInactive).FirstOrDefault(); }
+        public T GetComponentInParent<T>() { return Of<T>(Up(), false).FirstOrDefault(); }
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
         public Component AddComponent(Type type)
@@ -129,12 +125,10 @@ namespace UnityEngine
         public T GetComponent<T>() { return m_GameObject.GetComponent<T>(); }
         public Component GetComponent(Type type) { return m_GameObject.GetComponent(type); }
         public T[] GetComponents<T>() { return m_GameObject.GetComponents<T>(); }
-        public T GetComponentInChildren<T>() { return m_GameObject.GetComponentInChildren<T>(false); }
-        public T GetComponentInChildren<T>(bool includeInactive) { return m_GameObject.GetComponentInChildren<T>(includeInactive); }
+        public T GetComponentInChildren<T>() { return m_GameObject.GetComponentInChildren<T>(); }
         public T[] GetComponentsInChildren<T>() { return m_GameObject.GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return m_GameObject.GetComponentsInChildren<T>(includeInactive); }
-        public T GetComponentInParent<T>() { return m_GameObject.GetComponentInParent<T>(false); }
-        public T GetComponentInParent<T>(bool includeInactive) { return m_GameObject.GetComponentInParent<T>(includeInactive); }
+        public T GetComponentInParent<T>() { return m_GameObject.GetComponentInParent<T>(); }
     }
 
     public class Behaviour : Component
