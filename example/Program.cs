@@ -55,6 +55,8 @@ static class Program
         auth.passwordFieldPro.text = auth.confirmpasswordFieldPro.text = args[1];
         auth.AttemptCreateAccount();
         Report("sign-up");
+        PlayfabCloudScriptAPI.SetWins(1);
+        PlayfabCloudScriptAPI.SetCompletedMatch(1);
 
         auth.AttemptLogin();
         Report("log-in");
