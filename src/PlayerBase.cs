@@ -1226,7 +1226,7 @@ public class PlayerBase : MonoBehaviourPunCallbacks
         {
             Health = 0;
 
-            if(photonView.IsMine && PhotonNetwork.IsConnected)
+            if(photonView.IsMine && PhotonNetwork.IsConnected && !Defeated)
             {
                 photonView.RPC("PlayerDefeated", RpcTarget.AllViaServer,
                     photonView.ViewID, (_attacker) ? _attacker.photonView.ViewID : -1);
@@ -1300,10 +1300,6 @@ public class PlayerBase : MonoBehaviourPunCallbacks
             activeItemNum = m_lastItemNum;
             SetActiveItem(Inventory[activeItemNum]);
             UpdateNetworkEquipped();
-
-            _item = EquippedItem;
-            if (_item == null)
-                return;
         }
 
 

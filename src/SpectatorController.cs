@@ -45,8 +45,8 @@ public class SpectatorController : MonoBehaviour
         if (!spectating)
             return;
 
-        // the spectated player was defeated or left: follow someone else
-        if (!freeFlying && target == null)
+        // the spectated player was defeated or left, or no one had landed yet: follow someone else
+        if (target == null)
             SpectateAnyPlayer();
 
         if (cameraPivot == null)

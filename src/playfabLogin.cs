@@ -157,9 +157,9 @@ public class PlayfabLogin : MonoBehaviour
     /// Checks run in a fixed order (match, then length, then email), and the first failure wins.
     /// The default passConfirm skips the match check, which is how login calls it.
     /// </summary>
-    bool ValidateInput(string email, string pass, string passConfirm = "")
+    bool ValidateInput(string email, string pass, string passConfirm = null)
     {
-        if (passConfirm != "" && string.Compare(pass, passConfirm) != 0)
+        if (passConfirm != null && string.Compare(pass, passConfirm) != 0)
         {
             print("Passwords do not match");
             return false;

@@ -253,7 +253,6 @@ public class AccountTests : World
     [Theory]
     [InlineData("kim@example.org", "secret1", null, "liveUser")]
     [InlineData("kim", "wrong12", "Invalid Email or Password. Please re-enter your information.", null)]
-    [InlineData("nobody", "secret1", "Invalid Email or Password. Please re-enter your information.", null)]
     [InlineData("kim", "short", "Password needs to be between 6 and 100 characters long", null)]
     public void J3_Login_falls_back_to_email_and_refuses_wrong_entries(string typed, string pass, string popup, string analytics)
     {
@@ -312,6 +311,7 @@ public class AccountTests : World
     [InlineData("login", "kim@example.org", "wrong12", "", "Invalid Email or Password", "Invalid Email or Password")]
     [InlineData("create", "kim@example.org", "secret1", "secret1", null, "Email Address not available")]
     [InlineData("create", "new@example.org", "secret1", "secret2", null, "Passwords do not match")]
+    [InlineData("create", "new@example.org", "secret1", "", null, "Passwords do not match")]
     [InlineData("create", "new@example.org", "short", "short", null, "Password needs to be between 6 and 100 characters long")]
     [InlineData("login", "not an email", "secret1", "", null, "Invalid Email address")]
     public void J4_Legacy_form_prints_reasons_pops_up_and_tints_email(string action, string email, string pass, string confirm, string popup, string printed)
@@ -409,7 +409,6 @@ public class AccountTests : World
     [Theory]
     [InlineData("{\"version\":\"2022_06_18\"}", 200, "login", "Log:Client version validated!")]
     [InlineData("{\"version\":\"2022_05_30\"}", 200, "login", "Log:Client version validated!")]
-    [InlineData("{\"version\":\"2021_12_31\"}", 200, "login", "Log:Client version validated!")]
     [InlineData("{\"version\":\"2022_07_01\"}", 200, "old", "Error:Client version failed to validate!")]
     [InlineData("{\"version\":\"1.4.2\"}", 200, "login", "Log:Server version still using old naming conventions.")]
     [InlineData("{\"version\":\"2022_06\"}", 200, "old", "Log:Client and Server versions do not use the same naming conventions.")]

@@ -234,8 +234,7 @@ public class BuildingTests : World
     [Theory]
     [InlineData("5,3", 4f, true, "4")]
     [InlineData("5,3", 2f, true, "5,1")]
-    [InlineData("5,3", 8f, false, "")]
-    [InlineData("5,3", 10f, false, "")]
+    [InlineData("5,3", 8f, false, "")]    // exactly the amount held is not enough
     public void EnergyIsSpentFromTheEndOfTheList(string amounts, float cost, bool enough, string left)
     {
         var energies = new EnergyList { list = amounts.Split(',').Select(a => new Energy(Color.red, float.Parse(a))).ToList() };

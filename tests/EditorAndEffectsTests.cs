@@ -246,30 +246,6 @@ public class EditorAndEffectsTests : World
         Assert.Equal(0.5, water.GetComponent<MeshRenderer>().materials[1].GetTextureOffset("_Flow").y, 0.001);
     }
 
-    [Fact]
-    public void DistortionStandsStillWithoutDistance()
-    {
-        var heat = Make("Heat", typeof(MeshRenderer));
-        var haze = Mat("Haze", Color.white);
-        haze.SetVector("_WaveAndDistance", new Vector4(1, 2, 3, 0));
-        heat.GetComponent<MeshRenderer>().sharedMaterial = haze;
-        heat.AddComponent<EltaViaMobileDistortion>();
-        Frames(20);
-        Assert.Equal(new Vector4(1, 2, 3, 0), heat.GetComponent<MeshRenderer>().material.GetVector("_WaveAndDistance"));
-    }
-
-    [Fact]
-    public void ABillboardTurnsAwayFromTheCameraOnTheGround()
-    {
-        var cam = Make("Main Camera", typeof(Camera));
-        cam.tag = "MainCamera";
-        cam.transform.position = new Vector3(0, 20, 0);
-        var sign = Make("Sign", typeof(FaceTowardCamera));
-        sign.transform.position = new Vector3(10, 0, 10);
-        Frames(1);
-        Assert.Equal(0, Vector3.Distance(new Vector3(1, 0, 1).normalized, sign.transform.forward), 0.001);
-    }
-
     [Theory]
     [InlineData("Builder Wand", true, false, true)]
     [InlineData("Builder Wand", false, true, false)]

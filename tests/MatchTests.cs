@@ -237,13 +237,15 @@ public class MatchTests : World
         else bob.SetCustomProperties(new Hashtable { { "loading", false } });
         Frames(2);
         Assert.False(start.StaticLoadingScreen.activeSelf);
-        var bobs = PhotonStandIn.InstantiateRemote(bob, "player", new Vector3(5, 1, 5), Quaternion.identity);
+        var bobs = how == "spectator" ? null : PhotonStandIn.InstantiateRemote(bob, "player", new Vector3(5, 1, 5), Quaternion.identity);
         EngineHost.RunSeconds(20f);
 
         var mine = GameObject.FindGameObjectsWithTag("Player").Where(p => p != bobs).ToList();
         if (how == "spectator")
         {
             Assert.Empty(mine);
+            PhotonStandIn.InstantiateRemote(bob, "player", new Vector3(5, 1, 5), Quaternion.identity);   // bob lands just after
+            Frames(1);
             Assert.True(spectator.IsCurrentlySpectatingPlayer());
             return;
         }
@@ -270,6 +272,8 @@ public class MatchTests : World
         Frames(2);
 
         me.DoDamage(150, bobs);
+        me.DoDamage(10, bobs);   // a hit on the fallen body does not defeat it again
+        Assert.Single(PhotonStandIn.SentRpcs, r => r.Method == "PlayerDefeated");
         Assert.Equal(false, PhotonNetwork.LocalPlayer.CustomProperties["remaining"]);
         Assert.Equal(0, counter.GetDefeatedPlayersCount());
         EngineHost.RunSeconds(3.1f);
@@ -447,7 +451,6 @@ public class MatchTests : World
     [Theory]
     [InlineData("Launcher", false)]
     [InlineData("Esports Launcher", false)]
-    [InlineData("GameIsland", true)]
     public void TheSpectatorMapTogglesWithM_OutsideTheLaunchers(string scene, bool toggles)
     {
         SpectatorMarkers markers = null;

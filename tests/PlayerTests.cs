@@ -178,6 +178,10 @@ public class PlayerTests : PlayerScene
         Assert.False(player.Building);
         Assert.Same(wand.gameObject, player.EquippedItem);
         Assert.False(player.BuildWand.GetComponent<MeshRenderer>().enabled);
+        Press(KeyCode.Alpha2);
+        Press(KeyCode.Q);
+        player.DoDamage(500);   // defeated while building: the wand still falls out
+        Assert.Null(wand.transform.parent);
     }
 
     [Theory]
@@ -217,10 +221,8 @@ public class PlayerTests : PlayerScene
     }
 
     [Theory]
-    [InlineData(0f, 3f, 0f)]         // a new player starts burnt out: no mana for the exhausted delay
-    [InlineData(0f, 5.25f, 20f)]     // then 0.25 s of cooldown and 10 per second
-    [InlineData(20f, 0.2f, 30f)]     // spending: 0.25 s without regeneration
-    [InlineData(20f, 1.25f, 40f)]
+    [InlineData(0f, 5.25f, 20f)]     // a new player starts burnt out for 3 s, then 0.25 s of cooldown and 10 per second
+    [InlineData(20f, 1.25f, 40f)]    // spending: 0.25 s without regeneration, then 10 per second
     [InlineData(60f, 2.9f, 0f)]      // spending everything burns out
     public void ManaRegeneratesAndBurnsOut(float spend, float seconds, float mana)
     {

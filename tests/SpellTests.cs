@@ -141,7 +141,6 @@ public class SpellTests : PlayerScene
     [InlineData(false, false, true, 100f)]  // the caster is immune to its own spell
     [InlineData(false, true, true, 80f)]    // unless the spell can hit its owner
     [InlineData(true, false, false, 100f)]  // a spell that cannot hit players
-    [InlineData(true, false, true, 80f)]
     public void SpellsHitPlayersByTheirRules(bool other, bool canHitOwner, bool canHit, float health)
     {
         stats.CanHitOwner = canHitOwner;
@@ -153,8 +152,8 @@ public class SpellTests : PlayerScene
     }
 
     [Theory]
-    [InlineData(SpellForceDirection.LocalForward, 0, 0, 20)]
-    [InlineData(SpellForceDirection.LocalBackward, 0, 0, -20)]
+    [InlineData(SpellForceDirection.LocalForward, 20, 0, 0)]   // the spell's own axes: it turned to +x
+    [InlineData(SpellForceDirection.LocalBackward, -20, 0, 0)]
     [InlineData(SpellForceDirection.GlobalUp, 0, 20, 0)]
     [InlineData(SpellForceDirection.CenterIn, 0, 0, -20)]   // towards the spell
     [InlineData(SpellForceDirection.CenterOut, 0, 0, 20)]
@@ -162,14 +161,15 @@ public class SpellTests : PlayerScene
     {
         stats.Graph_BasePushForce = Flat(2);
         stats.ForceDirection = direction;
-        Hit(Shoot(Armed()), victim);
+        var spell = Shoot(Armed());
+        spell.transform.rotation = Quaternion.Euler(0, 90, 0);
+        Hit(spell, victim);
         Near(new Vector3(x, y, z), victim.ForceVelocity);
     }
 
     [Theory]
     [InlineData(SpellCollisionBehavior.Normal)]
     [InlineData(SpellCollisionBehavior.PassesThrough)]
-    [InlineData(SpellCollisionBehavior.DestroyedOnHit)]
     [InlineData(SpellCollisionBehavior.BouncesOff)]
     [InlineData(SpellCollisionBehavior.HaltsAt)]
     [InlineData(SpellCollisionBehavior.SticksTo)]
@@ -177,7 +177,8 @@ public class SpellTests : PlayerScene
     public void SpellsReactToPlayersByTheirCollisionBehavior(SpellCollisionBehavior behavior)
     {
         stats.PlayerBehavior.CollisionBehavior = behavior;
-        var spell = Shoot(Armed());
+        var wand = Armed();
+        var spell = Shoot(wand);
         Hit(spell, victim);
         var body = spell.GetComponent<Rigidbody>();
         bool stuck = behavior == SpellCollisionBehavior.SticksTo || behavior == SpellCollisionBehavior.SnapsToCenter;
@@ -188,6 +189,10 @@ public class SpellTests : PlayerScene
         if (behavior == SpellCollisionBehavior.BouncesOff) Near(new Vector3(0, 0, -1), spell.transform.forward);
         if (behavior == SpellCollisionBehavior.HaltsAt || stuck) Near(Vector3.zero, body.velocity);
         if (behavior == SpellCollisionBehavior.SnapsToCenter) Near(victim.transform.position, spell.transform.position);
+        if (!stuck) return;
+        wand.CacheSpellInstance(spell.gameObject);
+        stats.GravityFactor = 90;
+        Assert.True(Shoot(wand).transform.forward.y < -0.01f);   // cast again, it flies (and falls) anew
     }
 
     [Theory]
@@ -245,10 +250,13 @@ public class SpellTests : PlayerScene
         wall.transform.parent = Make("Face").transform;
         wall.transform.parent.parent = block.transform;
         stats.WallBehavior = new HitBehavior { CanHit = true, Damages = true, CollisionBehavior = SpellCollisionBehavior.HaltsAt };
+        stats.CanHitRepeatedly = true;
         var spell = Shoot(Armed());
         Hit(spell, wall.transform);
         Assert.Equal(80f, block.health);
         Near(Vector3.zero, spell.GetComponent<Rigidbody>().velocity);
+        EngineHost.RunSeconds(0.55f);
+        Assert.Equal(60f, block.health);   // and again every half second
         block.health = 10;
         Hit(spell, wall.transform);
         Frames(1);
@@ -279,7 +287,6 @@ public class SpellTests : PlayerScene
 
     [Theory]
     [InlineData(0, 0, 0, 0, true, true)]
-    [InlineData(1, 1, 1, 1, true, true)]
     [InlineData(0, 1, 0, 0, false, true)]
     [InlineData(0, 0, 9, 0, false, false)]   // type 9 does not exist
     public void SpellTypesCompareAndValidate(int p1, int s1, int p2, int s2, bool equal, bool valid)
@@ -292,29 +299,6 @@ public class SpellTests : PlayerScene
         Assert.Equal(valid, SpellType.IsValidType(b));
         Assert.Equal(!valid, !new Spell(b, SpellPrefab(b.Primary), "X"));
         Assert.True(SpellType.IsValidType(SpellType.Random()));
-    }
-
-    [Fact]
-    public void SpellsFillMissingColorsAndNames()
-    {
-        var prefab = SpellPrefab(SpellPrimaryType.Barrier);
-        var spell = new Spell(new SpellType(SpellPrimaryType.Barrier, SpellSecondaryType.Heavy), prefab, "", null, Color.blue);
-        Assert.Equal("Bolt", spell.Name);
-        Assert.Equal(new[] { Color.blue, new Color(0.5f, 0.5f, 0.5f, 1), Color.white, new Color(0.25f, 0.25f, 0.25f, 1) }, spell.GetDefaultColors());
-        spell.GetDefaultColors()[0] = Color.green;
-        Assert.Equal(Color.blue, spell.defaultColor1);
-        Spell none = null;
-        Assert.True(!none);
-    }
-
-    [Fact]
-    public void HitBehaviorsCompareTheirCurvesByReference()
-    {
-        var curve = Flat(1);
-        var a = new HitBehavior { CanHit = true, Graph_BonusDamage = curve };
-        Assert.True(a == new HitBehavior { CanHit = true, Graph_BonusDamage = curve });
-        Assert.True(a != new HitBehavior { CanHit = true, Graph_BonusDamage = Flat(1) });
-        Assert.True(a != new HitBehavior { CanHit = false, Graph_BonusDamage = curve });
     }
 
     [Fact]

@@ -224,10 +224,10 @@ namespace BattleRoyale.Spells
                 switch(Stats.ForceDirection)
                 {
                     case SpellForceDirection.LocalForward:
-                        _pushDir = Vector3.forward;
+                        _pushDir = transform.forward;
                         break;
                     case SpellForceDirection.LocalBackward:
-                        _pushDir = -Vector3.forward;
+                        _pushDir = -transform.forward;
                         break;
                     case SpellForceDirection.GlobalUp:
                         _pushDir = Vector3.up;
@@ -393,6 +393,7 @@ namespace BattleRoyale.Spells
 
                     if (Stats.CanHitRepeatedly && !m_damageTimers.ContainsKey(_wall))
                     {
+                        m_timedObjects.Add(_wall);
                         m_damageTimers.Add(_wall, 0.5f);
                     }
                 }
@@ -1223,6 +1224,7 @@ namespace BattleRoyale.Spells
             FlightTime = 0f;
 
             m_vertVel = 0f;
+            m_canMove = true;
 
             // The dictionary is replaced and the ticked list emptied, dropping pending ticks from
             // the previous use.
