@@ -75,7 +75,7 @@ public class BuildingTests : World
         manager.tag = "Build Manager";
         build = manager.GetComponent<Build>();
 
-        MakePlayer();
+        PlacePlayer();
         if (buildGrid)
         {
             gridHandler.StartCoroutine(gridHandler.InitializeGrid());
@@ -83,7 +83,7 @@ public class BuildingTests : World
         }
     }
 
-    void MakePlayer()
+    void PlacePlayer()
     {
         foreach (var tag in new[] { "Selection Border", "Health Bar", "Mana Bar", "Charge Bar", "Energy Bar" })
             Make(tag, typeof(RectTransform)).tag = tag;
@@ -94,21 +94,7 @@ public class BuildingTests : World
         Make("Item UI", typeof(ItemUI)).tag = "Item UI";
         Make("HitMarker", typeof(HitMarker)).tag = "HitMarker";
 
-        var go = new GameObject("Player");
-        go.SetActive(false);
-        go.tag = "Player";
-        go.transform.position = new Vector3(-15, 2.5f, -15);
-        go.AddComponent<PhotonView>();
-        go.AddComponent<Animator>();
-        go.AddComponent<CharacterController>();
-        player = go.AddComponent<PlayerBase>();
-        player.DrainBeam = go.AddComponent<LineRenderer>();
-        player.LeftHand = new GameObject("Left Hand").transform;
-        player.RightHand = new GameObject("Right Hand").transform;
-        player.NeckPivot = new GameObject("Neck");
-        player.BuildWand = new GameObject("Build Wand", typeof(MeshRenderer));
-        player.BuildWand.tag = "Builder Wand";
-        go.SetActive(true);
+        player = MakePlayer("Player", new Vector3(-15, 2.5f, -15));
     }
 
     static void Press(KeyCode key, int frames = 1)

@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using ExitGames.Client.Photon;
 using Photon.Pun;
@@ -17,7 +16,6 @@ public class LobbyTests : World
     LobbyPanelHandler panels;
     Rotate menuCamera;
     GameObject[] levels;
-    GameObject wand, hair;
     Material hairColor = new Material(Shader.Find("Standard"));
     Texture[] skins = { new Texture(), new Texture() };
 
@@ -29,25 +27,16 @@ public class LobbyTests : World
         _ = PhotonNetwork.PhotonServerSettings;
         EngineHost.SetBuildScenes("Launcher", "GameIsland");
         EngineHost.RegisterScene("Launcher", BuildLauncher);
-        EngineHost.RegisterScene("GameIsland", () => MakeGenerator());
+        EngineHost.RegisterScene("GameIsland", () => MakeGenerator(4, levels, hairColor, skins));
         MakeAssets(8);
         SceneManager.LoadScene("Launcher");
     }
 
     public override void Dispose() { GridHandler.initializing = false; }
 
-    static GameObject Child(GameObject parent, string name, params Type[] components)
-    {
-        var go = new GameObject(name);
-        go.transform.parent = parent.transform;
-        go.transform.localPosition = Vector3.zero;
-        foreach (var t in components) go.AddComponent(t);
-        return go;
-    }
-
     static TMP_Text Text(string name) => Make(name, typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
 
-    // Ten level prefabs (a LootRandomizer over chests), a wand, a hair style and the "player" prefab.
+    // Ten level prefabs (a LootRandomizer over chests) and the "player" prefab.
     void MakeAssets(int chestsPerLevel)
     {
         levels = new GameObject[10];
@@ -60,36 +49,12 @@ public class LobbyTests : World
                 Child(c % 2 == 0 ? level : ground, "Chest " + c, typeof(LootChestScript)).transform.localPosition = new Vector3(c, 0, 1);
             levels[i] = EngineHost.MakePrefab(level);
         }
-        wand = EngineHost.MakePrefab(new GameObject("Wand"));
-        hair = EngineHost.MakePrefab(Make("Hair", typeof(MeshRenderer)));
 
         var player = Make("player", typeof(PhotonView), typeof(PlayerRandomizer));
         player.tag = "Player";
         Child(player, "Body", typeof(SkinnedMeshRenderer));
         player.GetComponent<PlayerRandomizer>().playerHead = Child(player, "Head").transform;
         EngineHost.RegisterResource("player", EngineHost.MakePrefab(player));
-    }
-
-    GameGenerator MakeGenerator()
-    {
-        var go = new GameObject("Game Generator");
-        go.SetActive(false);
-        go.AddComponent<PhotonView>();
-        var grid = go.AddComponent<GridScript>();
-        grid.sizeX = grid.sizeZ = 4;
-        grid.sizeY = 1;
-        var handler = go.AddComponent<GridHandler>();
-        handler.grid = grid;
-        handler.nodesPerFrame = 4;
-        var gen = go.AddComponent<GameGenerator>();
-        gen.gridHandler = handler;
-        gen.generator.levels.AddRange(levels);
-        gen.generator.wands.Add(wand);
-        gen.generator.hairStyles.Add(hair);
-        gen.generator.hairColors.Add(hairColor);
-        gen.generator.playerTextures.AddRange(skins);
-        go.SetActive(true);
-        return gen;
     }
 
     void BuildLauncher()
@@ -111,7 +76,7 @@ public class LobbyTests : World
         launcher.joinErrorMessage = Text("Join Error");
         launcher.handler = panels;
         launcher.lobbyUI = ui;
-        launcher.gameGenerator = MakeGenerator();
+        launcher.gameGenerator = MakeGenerator(4, levels, hairColor, skins);
         ui.launcher = launcher;
     }
 

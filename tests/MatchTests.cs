@@ -50,15 +50,6 @@ public class MatchTests : World
         return go;
     }
 
-    static GameObject Child(GameObject parent, string name, params Type[] components)
-    {
-        var go = new GameObject(name);
-        go.transform.parent = parent.transform;
-        go.transform.localPosition = Vector3.zero;
-        foreach (var t in components) go.AddComponent(t);
-        return go;
-    }
-
     static TMP_Text Text(string name) => Make(name, typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
 
     // The island's ground, cameras, HUD and Game Manager.
@@ -101,18 +92,8 @@ public class MatchTests : World
     // The networked "player" prefab: PlayerBase with its bones, beam and build wand, a map marker and a name tag.
     static void RegisterPlayer()
     {
-        var p = new GameObject("player");
-        p.SetActive(false);
-        p.tag = "Player";
-        p.AddComponent<PhotonView>();
-        p.AddComponent<Animator>();
-        p.AddComponent<CharacterController>();
-        var pb = p.AddComponent<PlayerBase>();
-        pb.DrainBeam = Child(p, "Drain Beam", typeof(LineRenderer)).GetComponent<LineRenderer>();
-        pb.LeftHand = Child(p, "Left Hand").transform;
-        pb.RightHand = Child(p, "Right Hand").transform;
-        pb.NeckPivot = Child(p, "Neck");
-        pb.BuildWand = Child(p, "Build Wand", typeof(MeshRenderer));
+        var pb = MakePlayer("player", Vector3.zero, false);
+        var p = pb.gameObject;
         Child(p, "Marker", typeof(SpriteRenderer)).tag = "Player Marker";
         var tag = Child(p, "Name Tag", typeof(UsernameDisplay)).GetComponent<UsernameDisplay>();
         tag.usernameText = Child(p, "Name", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
@@ -153,23 +134,7 @@ public class MatchTests : World
     // The generator (nine small levels, a 4x1x4 grid), the map camera over the island and StartMatch.
     StartMatch MakeStartMatch()
     {
-        var gen = new GameObject("Game Generator");
-        gen.SetActive(false);
-        gen.AddComponent<PhotonView>();
-        var grid = gen.AddComponent<GridScript>();
-        grid.sizeX = grid.sizeZ = 4;
-        grid.sizeY = 1;
-        var handler = gen.AddComponent<GridHandler>();
-        handler.grid = grid;
-        handler.nodesPerFrame = 1;
-        var generator = gen.AddComponent<GameGenerator>();
-        generator.gridHandler = handler;
-        for (int i = 0; i < 9; i++) generator.generator.levels.Add(EngineHost.MakePrefab(new GameObject("Level " + i)));
-        generator.generator.wands.Add(EngineHost.MakePrefab(new GameObject("Wand")));
-        generator.generator.hairStyles.Add(EngineHost.MakePrefab(new GameObject("Hair")));
-        generator.generator.hairColors.Add(new Material(Shader.Find("Standard")));
-        generator.generator.playerTextures.Add(new Texture());
-        gen.SetActive(true);
+        var generator = MakeGenerator(1);
 
         var map = Tagged("Map Cam", typeof(Camera), typeof(MapScript));
         map.transform.position = new Vector3(30, 500, -40);

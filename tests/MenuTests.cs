@@ -139,27 +139,6 @@ public class MenuTests : World
         return go;
     }
 
-    // GameIsland's generator: nine small levels, a 4x1x4 grid, the assets it checks for.
-    static GameGenerator MakeGenerator()
-    {
-        var go = new GameObject("Game Generator");
-        go.SetActive(false);
-        go.AddComponent<PhotonView>();
-        var grid = go.AddComponent<GridScript>();
-        grid.sizeX = grid.sizeZ = 4;
-        grid.sizeY = 1;
-        var gen = go.AddComponent<GameGenerator>();
-        gen.gridHandler = go.AddComponent<GridHandler>();
-        gen.gridHandler.grid = grid;
-        for (int i = 0; i < 9; i++) gen.generator.levels.Add(EngineHost.MakePrefab(new GameObject("Level " + i)));
-        gen.generator.wands.Add(EngineHost.MakePrefab(new GameObject("Wand")));
-        gen.generator.hairStyles.Add(EngineHost.MakePrefab(new GameObject("Hair")));
-        gen.generator.hairColors.Add(new Material(Shader.Find("Standard")));
-        gen.generator.playerTextures.Add(new Texture());
-        go.SetActive(true);
-        return gen;
-    }
-
     [Fact]
     public void J22_Explore_mode_loads_GameIsland_offline_with_its_levels()
     {
@@ -190,18 +169,8 @@ public class MenuTests : World
         foreach (var text in new[] { "Health Text", "Mana Text", "Energy Text" }) Tagged(text, typeof(Text));
         Tagged("Item UI", typeof(ItemUI));
         Tagged("HitMarker", typeof(HitMarker));
-        var p = new GameObject("Player");
-        p.SetActive(false);
-        p.tag = "Player";
-        p.AddComponent<PhotonView>();
-        p.AddComponent<Animator>();
-        p.AddComponent<CharacterController>();
-        var pb = p.AddComponent<PlayerBase>();
-        pb.DrainBeam = Make("Drain Beam", typeof(LineRenderer)).GetComponent<LineRenderer>();
-        pb.LeftHand = Make("Left Hand").transform;
-        pb.BuildWand = Make("Build Wand");
-        p.transform.position = new Vector3(50, -80, 50);
-        p.SetActive(true);
+        var pb = MakePlayer("Player", new Vector3(50, -80, 50));
+        var p = pb.gameObject;
         var fall = Make("Out Of Bounds", typeof(BoxCollider), typeof(OutOfBounds));
         Frames(1);
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Photon.Pun;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -33,28 +32,6 @@ public abstract class PlayerScene : World
         displays = Make("Item Displays", typeof(ItemDisplays)).GetComponent<ItemDisplays>();
         for (int i = 0; i < 5; i++) displays.slotTexts[i] = Make("Slot " + i, typeof(Text)).GetComponent<Text>();
         player = MakePlayer("Player", Vector3.up);
-    }
-
-    protected static PlayerBase MakePlayer(string name, Vector3 at)
-    {
-        var go = new GameObject(name);
-        go.SetActive(false);
-        go.tag = "Player";
-        go.transform.position = at;
-        go.AddComponent<PhotonView>();
-        go.AddComponent<Animator>();
-        go.AddComponent<CharacterController>();
-        var pb = go.AddComponent<PlayerBase>();
-        pb.DrainBeam = go.AddComponent<LineRenderer>();
-        pb.LeftHand = new GameObject("Left Hand").transform;
-        pb.RightHand = new GameObject("Right Hand").transform;
-        pb.LeftHand.parent = pb.RightHand.parent = go.transform;
-        pb.LeftHand.localPosition = pb.RightHand.localPosition = Vector3.zero;
-        pb.NeckPivot = new GameObject("Neck");
-        pb.BuildWand = new GameObject("Build Wand", typeof(MeshRenderer));
-        pb.BuildWand.tag = "Builder Wand";
-        go.SetActive(true);
-        return pb;
     }
 
     /// <summary>An item lying on the ground; set its fields in `setup` before it wakes.</summary>
