@@ -116,7 +116,6 @@ namespace Photon.Realtime
 
     public enum DisconnectCause
     {
-        None,
         DisconnectByClientLogic
     }
 

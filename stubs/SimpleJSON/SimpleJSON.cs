@@ -40,10 +40,6 @@ namespace SimpleJSON
         /// <summary>The node as an array, or null when it is none.</summary>
         public JSONArray AsArray { get { return this as JSONArray; } }
 
-        public virtual int Count { get { return 0; } }
-
-        public virtual JSONNode this[int index] { get { return null; } }
-
         public static bool operator ==(JSONNode node, string text)
         {
             return ReferenceEquals(node, null) ? text == null : node.Value == text;
@@ -60,8 +56,8 @@ namespace SimpleJSON
     {
         internal JSONArray(JsonElement element) : base(element) { }
 
-        public override int Count { get { return element.GetArrayLength(); } }
+        public int Count { get { return element.GetArrayLength(); } }
 
-        public override JSONNode this[int index] { get { return From(element[index]); } }
+        public JSONNode this[int index] { get { return From(element[index]); } }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for TextMeshPro (TMPro), written here: text components and the input field, kept as plain state.
-// One input field is focused at a time (shared with the legacy UI.InputField).
+// One input field is focused at a time.
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -24,14 +24,14 @@ namespace TMPro
 
     public class TMP_InputField : Selectable
     {
-        public enum CharacterValidation { None, Digit, Integer, Decimal, Alphanumeric, Name, Regex, EmailAddress, CustomValidator }
+        public enum CharacterValidation { None, EmailAddress }
 
         [SerializeField] string m_Text = "";
         [SerializeField] CharacterValidation m_CharacterValidation;
         public string text { get { return m_Text; } set { m_Text = value ?? ""; } }
         public CharacterValidation characterValidation { get { return m_CharacterValidation; } set { m_CharacterValidation = value; } }
         public bool isFocused { get { return s_Focused == this && this; } }
-        public override void Select() { s_Focused = this; }
+        public void Select() { s_Focused = this; }
         public void ActivateInputField() { s_Focused = this; }
     }
 }

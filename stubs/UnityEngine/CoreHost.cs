@@ -28,7 +28,7 @@ namespace UnityEngine
             s_Scene.Clear(); s_Assets.Clear(); s_Routines.Clear(); s_Doomed.Clear();
             s_Resources.Clear(); s_BuildScenes.Clear(); s_Builders.Clear(); s_ActiveScene = null;
             s_Held.Clear(); s_Down.Clear(); s_Up.Clear(); s_Axes.Clear();
-            Input.s_MousePosition = Vector3.zero; Input.s_Scroll = Vector2.zero;
+            Input.s_MousePosition = Vector3.zero;
             Time.Reset();
             OpenedUrls.Clear();
             Random.ResetRandom();
@@ -82,7 +82,7 @@ namespace UnityEngine
         internal static readonly Dictionary<string, float> s_Axes = new Dictionary<string, float>();
         static void Hold(string k) { if (s_Held.Add(k)) s_Down.Add(k); }
         static void Release(string k) { if (s_Held.Remove(k)) s_Up.Add(k); }
-        static void EndInputFrame() { s_Down.Clear(); s_Up.Clear(); Input.s_Scroll = Vector2.zero; }
+        static void EndInputFrame() { s_Down.Clear(); s_Up.Clear(); }
         public static void HoldKey(KeyCode key) { Hold("k" + key); }
         public static void ReleaseKey(KeyCode key) { Release("k" + key); }
         public static void HoldButton(string name) { Hold("b" + name); }
@@ -91,41 +91,33 @@ namespace UnityEngine
         public static void ReleaseMouseButton(int button) { Release("m" + button); }
         public static void SetAxis(string name, float value) { s_Axes[name] = value; }
         public static void SetMousePosition(Vector3 position) { Input.s_MousePosition = position; }
-        // The wheel turns for one frame.
-        public static void SetMouseScroll(Vector2 delta) { Input.s_Scroll = delta; }
     }
 
     public static class Input
     {
         internal static Vector3 s_MousePosition;
-        internal static Vector2 s_Scroll;
         public static bool GetKey(KeyCode key) { return EngineHost.s_Held.Contains("k" + key); }
         public static bool GetKeyDown(KeyCode key) { return EngineHost.s_Down.Contains("k" + key); }
         public static bool GetKeyUp(KeyCode key) { return EngineHost.s_Up.Contains("k" + key); }
         public static bool GetButton(string name) { return EngineHost.s_Held.Contains("b" + name); }
         public static bool GetButtonDown(string name) { return EngineHost.s_Down.Contains("b" + name); }
         public static bool GetButtonUp(string name) { return EngineHost.s_Up.Contains("b" + name); }
-        public static bool GetMouseButton(int button) { return EngineHost.s_Held.Contains("m" + button); }
         public static bool GetMouseButtonDown(int button) { return EngineHost.s_Down.Contains("m" + button); }
-        public static bool GetMouseButtonUp(int button) { return EngineHost.s_Up.Contains("m" + button); }
         public static float GetAxis(string axisName) { float v; return EngineHost.s_Axes.TryGetValue(axisName, out v) ? v : 0f; }
         public static float GetAxisRaw(string axisName) { return GetAxis(axisName); }
         public static bool anyKeyDown { get { return EngineHost.s_Down.Count > 0; } }
         public static Vector3 mousePosition { get { return s_MousePosition; } }
-        public static Vector2 mouseScrollDelta { get { return s_Scroll; } }
     }
 
     public enum KeyCode
     {
-        None, Backspace, Tab, Return, Escape, Space, Delete,
-        Alpha0, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        UpArrow, DownArrow, RightArrow, LeftArrow,
-        RightShift, LeftShift, RightControl, LeftControl, RightAlt, LeftAlt,
-        Mouse0, Mouse1, Mouse2
+        None, Tab, Return, Escape,
+        Alpha1, Alpha2, Alpha3, Alpha4, Alpha5,
+        C, E, F, H, I, J, K, L, M, Q, R, U,
+        LeftShift, LeftAlt
     }
 
-    public enum CursorLockMode { None, Locked, Confined }
+    public enum CursorLockMode { None, Locked }
     public static class Cursor
     {
         public static bool visible { get; set; } = true;
@@ -145,7 +137,7 @@ namespace UnityEngine
         public static T[] FindObjectsOfTypeAll<T>() where T : Object { return EngineHost.FindAll(typeof(T), true).Cast<T>().ToArray(); }
     }
 
-    public enum RuntimePlatform { OSXEditor, OSXPlayer, WindowsPlayer, WindowsEditor, IPhonePlayer, Android, LinuxPlayer, LinuxEditor, WebGLPlayer }
+    public enum RuntimePlatform { WindowsPlayer, WebGLPlayer }
 
     public static class Application
     {
@@ -163,7 +155,7 @@ namespace UnityEngine
         public static void OpenURL(string url) { EngineHost.OpenedUrls.Add(url); Debug.Log("Application.OpenURL: " + url); }
     }
 
-    public enum LogType { Error, Assert, Warning, Log, Exception }
+    public enum LogType { Error, Warning, Log, Exception }
 
     public static class Debug
     {
@@ -183,7 +175,7 @@ namespace UnityEngine
     }
 
     // Inspector attributes: markers only.
-    public abstract class PropertyAttribute : Attribute { public int order { get; set; } }
+    public abstract class PropertyAttribute : Attribute { }
     [AttributeUsage(AttributeTargets.All)] public sealed class SerializeField : Attribute { }
     [AttributeUsage(AttributeTargets.All)] public sealed class HideInInspector : Attribute { }
     [AttributeUsage(AttributeTargets.All, AllowMultiple = true)] public class HeaderAttribute : PropertyAttribute { public readonly string header; public HeaderAttribute(string header) { this.header = header; } }
@@ -195,10 +187,8 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
     public sealed class RequireComponent : Attribute
     {
-        public Type m_Type0, m_Type1, m_Type2;
+        public Type m_Type0;
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) : this(requiredComponent) { m_Type1 = requiredComponent2; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) : this(requiredComponent, requiredComponent2) { m_Type2 = requiredComponent3; }
     }
 }
 

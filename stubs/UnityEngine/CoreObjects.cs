@@ -31,7 +31,6 @@ namespace UnityEngine
         public override int GetHashCode() { return m_Id; }
 
         public static void Destroy(Object obj) { EngineHost.ScheduleDestroy(obj, 0f); }
-        public static void Destroy(Object obj, float t) { EngineHost.ScheduleDestroy(obj, t); }
 
         public static T Instantiate<T>(T original) where T : Object { return (T)EngineHost.Clone(original, null, false, default(Vector3), default(Quaternion)); }
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)EngineHost.Clone(original, null, true, position, rotation); }
@@ -89,7 +88,6 @@ namespace UnityEngine
         public Component GetComponent(Type type) { return m_Comps.FirstOrDefault(c => type.IsInstanceOfType(c)); }
         public T[] GetComponents<T>() { return m_Comps.OfType<T>().ToArray(); }
         public T GetComponentInChildren<T>() { return Of<T>(Tree(), false).FirstOrDefault(); }
-        public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return Of<T>(Tree(), includeInactive).ToArray(); }
         public T GetComponentInParent<T>() { return Of<T>(Up(), false).FirstOrDefault(); }
 
@@ -97,8 +95,7 @@ namespace UnityEngine
         public Component AddComponent(Type type)
         {
             foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (Type r in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-                    if (r != null && GetComponent(r) == null) AddComponent(r);
+                if (GetComponent(rc.m_Type0) == null) AddComponent(rc.m_Type0);
             if (type.IsInstanceOfType(m_Transform)) return m_Transform;
             Component c = EngineHost.NewComponent(type, this);
             if (c is RectTransform) { EngineHost.SwapTransform(this, (RectTransform)c); return c; }
@@ -123,11 +120,9 @@ namespace UnityEngine
         public Transform transform { get { return m_GameObject.m_Transform; } }
         public string tag { get { return m_GameObject.tag; } set { m_GameObject.tag = value; } }
         public T GetComponent<T>() { return m_GameObject.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return m_GameObject.GetComponent(type); }
         public T[] GetComponents<T>() { return m_GameObject.GetComponents<T>(); }
         public T GetComponentInChildren<T>() { return m_GameObject.GetComponentInChildren<T>(); }
         public T[] GetComponentsInChildren<T>() { return m_GameObject.GetComponentsInChildren<T>(false); }
-        public T[] GetComponentsInChildren<T>(bool includeInactive) { return m_GameObject.GetComponentsInChildren<T>(includeInactive); }
         public T GetComponentInParent<T>() { return m_GameObject.GetComponentInParent<T>(); }
     }
 
@@ -146,9 +141,7 @@ namespace UnityEngine
         internal bool m_Awoken, m_On, m_Started;
 
         public Coroutine StartCoroutine(IEnumerator routine) { return EngineHost.StartRoutine(this, routine); }
-        public void StopCoroutine(Coroutine routine) { EngineHost.StopRoutines(c => ReferenceEquals(c, routine)); }
         public void StopCoroutine(IEnumerator routine) { EngineHost.StopRoutines(c => ReferenceEquals(c.m_Routine, routine)); }
-        public void StopAllCoroutines() { EngineHost.StopRoutines(c => ReferenceEquals(c.m_Owner, this)); }
         public static void print(object message) { Debug.Log(message); }
     }
 
@@ -165,5 +158,5 @@ namespace UnityEngine
         }
     }
 
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
+    public enum HideFlags { None = 0, HideInHierarchy = 1, NotEditable = 8 }
 }

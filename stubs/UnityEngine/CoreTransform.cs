@@ -73,7 +73,6 @@ namespace UnityEngine
             m_LocalScale = (object)p == null ? scale : Vector3.Scale(scale, Reciprocal(p.lossyScale));
             EngineHost.SyncTree(m_GameObject);
         }
-        public Transform root { get { Transform t = this; while ((object)t.m_Parent != null) t = t.m_Parent; return t; } }
         public int childCount { get { return m_Children.Count; } }
         public Transform GetChild(int index) { return m_Children[index]; }
         // A child by name, or a path of names below this one ("a/b").

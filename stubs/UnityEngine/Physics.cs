@@ -27,11 +27,6 @@ namespace UnityEngine
             return Cast(origin, direction, out hitInfo, maxDistance, layerMask, true);
         }
 
-        public static bool Raycast(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
-        {
-            return Cast(ray.origin, ray.direction, out RaycastHit _, maxDistance, layerMask, true);
-        }
-
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
         {
             return Cast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask, true);
@@ -165,9 +160,9 @@ namespace UnityEngine
         }
     }
 
-    [Flags] public enum CollisionFlags { None = 0, Sides = 1, Above = 2, Below = 4 }
+    [Flags] public enum CollisionFlags { None = 0, Below = 4 }
 
-    public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
+    public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1 }
 
     // Holds what the code sets and applies forces to the velocity; the host's part moves bodies if it wants.
     public class Rigidbody : Component
@@ -175,10 +170,8 @@ namespace UnityEngine
         public Vector3 velocity { get; set; }
         [SerializeField] float m_Mass = 1f;
         [SerializeField] bool m_UseGravity = true;
-        [SerializeField] bool m_IsKinematic;
         public float mass { get { return m_Mass; } set { m_Mass = value; } }
         public bool useGravity { get { return m_UseGravity; } set { m_UseGravity = value; } }
-        public bool isKinematic { get { return m_IsKinematic; } set { m_IsKinematic = value; } }
 
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
         {
@@ -204,7 +197,6 @@ namespace UnityEngine
         public static implicit operator LayerMask(int value) { return new LayerMask { value = value }; }
 
         public static int NameToLayer(string layerName) { return string.IsNullOrEmpty(layerName) ? -1 : Array.IndexOf(s_Names, layerName); }
-        public static string LayerToName(int layer) { return layer >= 0 && layer < 32 ? s_Names[layer] ?? "" : ""; }
 
         public static int GetMask(params string[] layerNames)
         {

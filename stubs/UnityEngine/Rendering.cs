@@ -28,11 +28,8 @@ namespace UnityEngine
         public Color GetColor(string name) { return Get<Color>(name); }
         public void SetFloat(string name, float value) { values[name] = value; }
         public float GetFloat(string name) { return Get<float>(name); }
-        public void SetInt(string name, int value) { values[name] = (float)value; }
         public void SetVector(string name, Vector4 value) { values[name] = value; }
         public Vector4 GetVector(string name) { return Get<Vector4>(name); }
-        public void Clear() { values.Clear(); }
-        public bool isEmpty { get { return values.Count == 0; } }
         internal void CopyFrom(MaterialPropertyBlock other)
         {
             values.Clear();
@@ -68,16 +65,13 @@ namespace UnityEngine
 
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-        public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
 
         public void SetColor(string name, Color value) { m_Props.SetColor(name, value); }
         public Color GetColor(string name) { return m_Props.GetColor(name); }
         public void SetFloat(string name, float value) { m_Props.SetFloat(name, value); }
         public float GetFloat(string name) { return m_Props.GetFloat(name); }
-        public void SetInt(string name, int value) { m_Props.SetInt(name, value); }
         public void SetVector(string name, Vector4 value) { m_Props.SetVector(name, value); }
         public Vector4 GetVector(string name) { return m_Props.GetVector(name); }
-        public bool HasProperty(string name) { return m_Props.values.ContainsKey(name) || m_Textures.ContainsKey(name); }
         public void SetTexture(string name, Texture value) { m_Textures[name] = value; }
         public Texture GetTexture(string name) { return m_Textures.TryGetValue(name, out Texture t) ? t : null; }
         public void SetTextureOffset(string name, Vector2 value) { m_Offsets[name] = value; }
@@ -127,13 +121,11 @@ namespace UnityEngine
             return m_Materials[i];
         }
 
-        public void GetPropertyBlock(MaterialPropertyBlock properties) { GetPropertyBlock(properties, -1); }
         public void GetPropertyBlock(MaterialPropertyBlock properties, int materialIndex)
         {
             m_Blocks.TryGetValue(materialIndex, out MaterialPropertyBlock b);
             properties.CopyFrom(b);
         }
-        public void SetPropertyBlock(MaterialPropertyBlock properties) { SetPropertyBlock(properties, -1); }
         public void SetPropertyBlock(MaterialPropertyBlock properties, int materialIndex)
         {
             MaterialPropertyBlock b = new MaterialPropertyBlock();
@@ -155,13 +147,7 @@ namespace UnityEngine
     public class LineRenderer : Renderer
     {
         Vector3[] m_Positions = new Vector3[2];
-        public int positionCount
-        {
-            get { return m_Positions.Length; }
-            set { System.Array.Resize(ref m_Positions, value); }
-        }
         public void SetPosition(int index, Vector3 position) { m_Positions[index] = position; }
-        public Vector3 GetPosition(int index) { return m_Positions[index]; }
     }
 
     public class TrailRenderer : Renderer
@@ -176,9 +162,6 @@ namespace UnityEngine
     public class ParticleSystem : Component
     {
         [SerializeField] MinMaxGradient m_StartColor = new MinMaxGradient(Color.white);
-        public bool isPlaying { get; private set; }
-        public void Play() { isPlaying = true; }
-        public void Stop() { isPlaying = false; }
 
         public MainModule main { get { return new MainModule(this); } }
 
@@ -261,28 +244,18 @@ namespace UnityEngine
         public static void DrawIcon(Vector3 center, string name, bool allowScaling) { }
     }
 
-    // Records what the code sets so it can be read back; there are no states or transitions.
+    // Records what the code sets (triggers can be read back); there are no states or transitions.
     public class Animator : Behaviour
     {
         readonly Dictionary<string, object> m_Params = new Dictionary<string, object>();
         readonly Dictionary<int, float> m_LayerWeights = new Dictionary<int, float>();
-        readonly HashSet<string> m_SetTriggers = new HashSet<string>();
 
         // Every trigger set, in order.
         public List<string> triggers { get; } = new List<string>();
-        public float speed { get; set; } = 1f;
 
-        T Get<T>(string name) { return m_Params.TryGetValue(name, out object v) && v is T t ? t : default(T); }
-        public void SetTrigger(string name) { triggers.Add(name); m_SetTriggers.Add(name); }
-        public void ResetTrigger(string name) { m_SetTriggers.Remove(name); }
-        public bool IsTriggerSet(string name) { return m_SetTriggers.Contains(name); }
+        public void SetTrigger(string name) { triggers.Add(name); }
         public void SetBool(string name, bool value) { m_Params[name] = value; }
-        public bool GetBool(string name) { return Get<bool>(name); }
         public void SetFloat(string name, float value) { m_Params[name] = value; }
-        public float GetFloat(string name) { return Get<float>(name); }
-        public void SetInteger(string name, int value) { m_Params[name] = value; }
-        public int GetInteger(string name) { return Get<int>(name); }
         public void SetLayerWeight(int layerIndex, float weight) { m_LayerWeights[layerIndex] = weight; }
-        public float GetLayerWeight(int layerIndex) { return m_LayerWeights.TryGetValue(layerIndex, out float w) ? w : layerIndex == 0 ? 1f : 0f; }
     }
 }

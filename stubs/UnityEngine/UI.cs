@@ -14,9 +14,7 @@ namespace UnityEngine.UI
     public class Graphic : MonoBehaviour
     {
         [SerializeField] Color m_Color = Color.white;
-        [SerializeField] bool m_RaycastTarget = true;
         public virtual Color color { get { return m_Color; } set { m_Color = value; } }
-        public bool raycastTarget { get { return m_RaycastTarget; } set { m_RaycastTarget = value; } }
     }
 
     public class MaskableGraphic : Graphic { }
@@ -30,9 +28,7 @@ namespace UnityEngine.UI
     public class Image : MaskableGraphic
     {
         [SerializeField] Sprite m_Sprite;
-        [SerializeField] float m_FillAmount = 1f;
         public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; } }
-        public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); } }
     }
 
     public struct ColorBlock
@@ -61,13 +57,11 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(RectTransform))]
     public class Selectable : MonoBehaviour
     {
-        // The one focused input field (legacy or TextMeshPro).
+        // The one focused input field.
         internal static Selectable s_Focused;
 
         [SerializeField] ColorBlock m_Colors = ColorBlock.defaultColorBlock;
         public ColorBlock colors { get { return m_Colors; } set { m_Colors = value; } }
-
-        public virtual void Select() { }
     }
 
     public class Slider : Selectable
@@ -75,22 +69,17 @@ namespace UnityEngine.UI
         [SerializeField] float m_MinValue;
         [SerializeField] float m_MaxValue = 1f;
         [SerializeField] float m_Value;
-        public float minValue { get { return m_MinValue; } set { m_MinValue = value; this.value = m_Value; } }
-        public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; this.value = m_Value; } }
         public float value { get { return m_Value; } set { m_Value = Mathf.Clamp(value, m_MinValue, m_MaxValue); } }
     }
 
     public class InputField : Selectable
     {
-        public enum CharacterValidation { None, Integer, Decimal, Alphanumeric, Name, EmailAddress }
+        public enum CharacterValidation { None, EmailAddress }
 
         [SerializeField] string m_Text = "";
         [SerializeField] CharacterValidation m_CharacterValidation;
         public string text { get { return m_Text; } set { m_Text = value ?? ""; } }
         public CharacterValidation characterValidation { get { return m_CharacterValidation; } set { m_CharacterValidation = value; } }
-        public bool isFocused { get { return s_Focused == this && this; } }
-        public override void Select() { s_Focused = this; }
-        public void ActivateInputField() { s_Focused = this; }
     }
 }
 
@@ -106,7 +95,6 @@ namespace UnityEngine.EventSystems
     public class PointerEventData : BaseEventData
     {
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-        public Vector2 position { get; set; }
     }
 
     public interface IPointerClickHandler
