@@ -132,9 +132,9 @@ public class Build : MonoBehaviour
                 }
 
                 PhotonDebugger.IncrementNumberOfMessages("build");
-                // Target All includes the sender, so the local builder also applies its builds
-                // through NetworkBuiltObjects.
-                photonView.RPC("NetworkBuiltObjects", RpcTarget.All, indexes, rotations, blockTypes, damagedIndexes, damagedHealth,
+                // Target Others leaves out the sender, which has already applied its own builds,
+                // damage and drain locally.
+                photonView.RPC("NetworkBuiltObjects", RpcTarget.Others, indexes, rotations, blockTypes, damagedIndexes, damagedHealth,
                 grayScaleIndexes, grayScaleValues);
             }
 

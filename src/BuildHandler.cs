@@ -104,8 +104,8 @@ public class BuildHandler : MonoBehaviour
     }
 
     /// <summary>
-    /// A block another client (or this one, through the batched RPC) built. A node side already
-    /// holding that block type is left alone, so the builder's own block is not made twice.
+    /// A block another client built, from its batched RPC. A node side already holding that block
+    /// type is left alone.
     /// </summary>
     public void BuildObjectRemotely(int index, float rotation, BlockType type)
     {

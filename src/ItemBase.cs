@@ -68,6 +68,9 @@ public class ItemBase : MonoBehaviourPunCallbacks
         transform.localPosition = Vector3.zero;
         transform.localEulerAngles = Vector3.zero;
         _pb.Inventory[_pb.Inventory.IndexOf(null)] = gameObject;
+        if (itemType == ItemType.Potion)
+            foreach (var part in GetComponent<PotionScript>().potionParts)
+                part.SetActive(false);
         gameObject.SetActive(false);
         if (_pb.Inventory[_pb.activeItemNum] == gameObject)
             _pb.SetActiveItem(gameObject);

@@ -14,8 +14,6 @@ public class NewWandScript : ItemBase
     [Header("Wand")]
     public Rarity Rarity;
     public Spell Spell;
-    [Tooltip("Where spells leave the wand; the wand itself when empty")]
-    public Transform SpellOrigin;
 
     [Header("Spell Colors (from the spell's default colors)"), ReadOnly]
     public Color SpellColor1;
@@ -105,13 +103,12 @@ public class NewWandScript : ItemBase
     {
         OwnerPB.ExpendMana(ManaCharged);
 
-        Vector3 _origin = SpellOrigin ? SpellOrigin.position : transform.position;
         if (PhotonNetwork.IsConnected && photonView)
         {
             PhotonDebugger.IncrementNumberOfMessages("fire wand");
-            photonView.RPC("FireSpell", RpcTarget.All, OwnerPB.photonView.ViewID, _origin, OwnerPB.MagicRay.direction, ManaCharged);
+            photonView.RPC("FireSpell", RpcTarget.All, OwnerPB.photonView.ViewID, transform.position, OwnerPB.MagicRay.direction, ManaCharged);
         }
-        else FireSpell(OwnerPB.photonView.ViewID, _origin, OwnerPB.MagicRay.direction, ManaCharged);
+        else FireSpell(OwnerPB.photonView.ViewID, transform.position, OwnerPB.MagicRay.direction, ManaCharged);
     }
 
     [PunRPC]

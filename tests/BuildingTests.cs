@@ -255,40 +255,44 @@ public class BuildingTests : World
         Assert.Equal(built ? energy - 2 : energy, Sum(player), 0.001);
     }
 
+    // Two clients in a room: the drainer's own drain, build and damage count once here, and one
+    // batch every half second brings them to the others.
     [Fact]
-    public void BuildsDamageAndDrainGoOutInOneBatchedRpcThatEveryClientApplies()
+    public void BuildsDamageAndDrainGoOutInOneBatchedRpcToTheOtherClients()
     {
         PhotonNetwork.ConnectUsingSettings();
         PhotonNetwork.CreateRoom("island");
+        PhotonStandIn.SeatPlayer(new Photon.Realtime.Player(2, "bob"));
         MakeIsland();
         var crate = Box("Crate", new Vector3(0, 6, 15), new Vector3(10, 10, 10), Mat("Red", Color.red));
-        var drain = crate.AddComponent<MaterialDrainValue>();
-        buildHandler.BuildObjectRemotely(0, 0, BlockType.Floor);
-        player.BuildEnergies.list.Add(new Energy(Color.red, 20));
+        crate.AddComponent<MaterialDrainValue>();
         EnterBuildMode();
         Frames(30);
         PhotonStandIn.SentRpcs.Clear();
 
+        Aim(new Vector3(0, 6, 0), Vector3.zero);
+        EngineHost.HoldKey(KeyCode.U);
+        Frames(130);
+        EngineHost.ReleaseKey(KeyCode.U);
         AimDown(2.5f, 2.5f);
+        Assert.Equal(12.48, player.BuildEnergy, 0.1);   // the whole crate's energy
         Press(KeyCode.R);   // a quarter turn
         EngineHost.HoldKey(KeyCode.H);
         build.AddHealthUpdate(0, 10);
         build.AddHealthUpdate(0, 15);
-        build.AddGrayScaleUpdate(drain.Index, 0.1f);
-        build.AddGrayScaleUpdate(drain.Index, 0.2f);
         Frames(30);
 
-        var rpc = Assert.Single(PhotonStandIn.SentRpcs, r => r.Method == "NetworkBuiltObjects");
-        Assert.Equal(RpcTarget.All, rpc.Target);
+        var rpcs = PhotonStandIn.SentRpcs.Where(r => r.Method == "NetworkBuiltObjects").ToList();
+        Assert.All(rpcs, r => Assert.Equal(RpcTarget.Others, r.Target));
+        // The others grey the crate as far as it greyed here.
+        Assert.Equal(1f, crate.GetComponent<MeshRenderer>().material.GetFloat("_Grayscale"));
+        Assert.InRange(rpcs.Sum(r => ((float[])r.Args[6]).Sum()), 1f, 1.01f);
+        var rpc = Assert.Single(rpcs, r => ((int[])r.Args[0]).Length > 0);
         int index = grid.GetNodeAtPosition(new Vector3(2.5f, 2.5f, 2.5f)).index;
         Assert.Equal(new[] { index }, (int[])rpc.Args[0]);
         Assert.Equal(90, ((float[])rpc.Args[1])[0], 0.01);
         Assert.Equal(new[] { 0 }, (int[])rpc.Args[3]);
         Assert.Equal(new[] { 25f }, (float[])rpc.Args[4]);
-        Assert.Equal(0.3, ((float[])rpc.Args[6])[0], 0.0001);
-        // Applied here too: the damage once, the builder's own floor not twice.
-        Assert.Equal(75f, grid.GetNode(0).block.GetComponent<BlockHealth>().health);
-        Assert.Equal(0.3, crate.GetComponent<MeshRenderer>().material.GetFloat("_Grayscale"), 0.0001);
         Assert.Single(Object.FindObjectsOfType<BlockHealth>(), b => b.gridNode.index == index);
     }
 

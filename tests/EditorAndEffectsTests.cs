@@ -35,13 +35,6 @@ public class EditorAndEffectsTests : World
         return mat;
     }
 
-    static GameObject Child(GameObject parent, string name, params System.Type[] components)
-    {
-        var go = Make(name, components);
-        go.transform.SetParent(parent.transform);
-        return go;
-    }
-
     // ---------- J23 ----------
 
     [Theory]

@@ -178,6 +178,19 @@ public class PlayerTests : PlayerScene
         Assert.Null(wand.transform.parent);
     }
 
+    [Fact]
+    public void APotionInHandHidesItsGroundPiecesUntilDropped()
+    {
+        var potion = Ground<PotionScript>("Potion", Vector3.zero, p => p.potionParts = new[] { Child(p.gameObject, "Cork") });
+        Frames(1);
+        Press(KeyCode.LeftAlt);
+        PickUp(potion);
+        Assert.True(potion.gameObject.activeInHierarchy);
+        Assert.False(potion.potionParts[0].activeSelf);
+        Press(KeyCode.F);
+        Assert.True(potion.potionParts[0].activeInHierarchy);
+    }
+
     [Theory]
     [InlineData(50f, 2, 75f, "1")]     // a stack is left in hand
     [InlineData(90f, 1, 100f, "")]     // healing stops at 100; the last drink leaves the slot

@@ -237,8 +237,10 @@ public class SpellTests : PlayerScene
         if (lifetime && seconds < 1) Assert.InRange(spell.Damage, 2.5f, 4f);
     }
 
-    [Fact]
-    public void SpellsDamageTheBlockAWallBelongsTo()
+    [Theory]
+    [InlineData(true, 80f)]
+    [InlineData(false, 100f)]   // another player's spell: its caster's client counts the hit and sends it
+    public void SpellsDamageTheBlockAWallBelongsTo(bool mine, float health)
     {
         Make("Build Handler", typeof(BuildHandler)).tag = "BuildHandler";
         var build = Make("Build Manager", typeof(Build));
@@ -252,9 +254,11 @@ public class SpellTests : PlayerScene
         stats.WallBehavior = new HitBehavior { CanHit = true, Damages = true, CollisionBehavior = SpellCollisionBehavior.HaltsAt };
         stats.CanHitRepeatedly = true;
         var spell = Shoot(Armed());
+        if (!mine) spell.SetOwnerViewID(victim.photonView.ViewID);
         Hit(spell, wall.transform);
-        Assert.Equal(80f, block.health);
+        Assert.Equal(health, block.health);
         Near(Vector3.zero, spell.GetComponent<Rigidbody>().velocity);
+        if (!mine) return;
         EngineHost.RunSeconds(0.55f);
         Assert.Equal(60f, block.health);   // and again every half second
         block.health = 10;
@@ -272,6 +276,7 @@ public class SpellTests : PlayerScene
     public void SpellsMeetBarriersByTheirRules(SpellPrimaryType other, bool canHit, SpellCollisionBehavior behavior, bool mine, float barrierMana, bool flying)
     {
         stats.BarrierBehavior = new HitBehavior { CanHit = canHit, Damages = true, CollisionBehavior = behavior };
+        stats.CanHitRepeatedly = true;
         var spell = Shoot(Armed());
         var barrier = Object.Instantiate(SpellPrefab(other), new Vector3(0, 1, 2), Quaternion.identity).GetComponent<SpellBase>();
         barrier.SetSpellData(ScriptableObject.CreateInstance<SpellStats>());
@@ -281,8 +286,12 @@ public class SpellTests : PlayerScene
         Hit(spell, barrier);
         Assert.Equal(barrierMana, barrier.ManaCharge);
         Assert.Equal(flying, spell.gameObject.activeSelf);
-        barrier.ManaCharge = 10;
-        if (barrierMana < 50) { Hit(spell, barrier); Frames(1); Assert.False(barrier); }   // a spent barrier breaks
+        if (barrierMana == 50) return;
+        EngineHost.RunSeconds(0.55f);   // hit again every half second while the spell rests on it
+        Assert.Equal(10f, barrier.ManaCharge);
+        Hit(spell, barrier);
+        Frames(1);
+        Assert.False(barrier);   // a spent barrier breaks
     }
 
     [Theory]

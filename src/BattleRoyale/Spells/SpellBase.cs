@@ -368,7 +368,9 @@ namespace BattleRoyale.Spells
                 return;
             }
 
-            if (Stats.WallBehavior.Damages)
+            // Wall damage is applied only on the client that owns the spell; its batched RPC
+            // brings the hit to the others, so each hit reduces the wall once.
+            if (Stats.WallBehavior.Damages && PlayerBase.GetLocalPlayer().photonView.ViewID == OwnerViewID)
             {
                 GameObject _buildManager = GameObject.FindGameObjectWithTag("Build Manager");
 
@@ -572,6 +574,7 @@ namespace BattleRoyale.Spells
 
                 if(Stats.CanHitRepeatedly && !m_damageTimers.ContainsKey(_bs.gameObject))
                 {
+                    m_timedObjects.Add(_bs.gameObject);
                     m_damageTimers.Add(_bs.gameObject, 0.5f);
                 }
             }
@@ -1014,13 +1017,13 @@ namespace BattleRoyale.Spells
                     {
                         HandlePlayerHit(_go.GetComponent<PlayerBase>());
                     }
-                    else if (_go.transform.parent.parent.gameObject.GetComponent<BlockHealth>())
-                    {
-                        HandleWallHit(_go);
-                    }
                     else if(_go.GetComponent<SpellBase>())
                     {
                         HandleSpellHit(_go.GetComponent<SpellBase>());
+                    }
+                    else if (_go.transform.parent.parent.gameObject.GetComponent<BlockHealth>())
+                    {
+                        HandleWallHit(_go);
                     }
 
                     // 0.5 is added instead of assigning it, so any overshoot carries over and the
