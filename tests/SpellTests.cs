@@ -292,6 +292,10 @@ public class SpellTests : PlayerScene
         Hit(spell, barrier);
         Frames(1);
         Assert.False(barrier);   // a spent barrier breaks
+        Hit(spell, victim);
+        EngineHost.RunSeconds(1.05f);   // the broken barrier sends no OnTriggerExit; the spell's other ticks go on
+        Assert.Empty(exceptions);
+        Assert.Equal(40f, victim.Health);
     }
 
     [Theory]

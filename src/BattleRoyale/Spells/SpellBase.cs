@@ -1006,6 +1006,9 @@ namespace BattleRoyale.Spells
 
             if(m_damageTimers.Count < 1) { return; }
 
+            // A destroyed object (a broken wall or barrier) sends no OnTriggerExit, so it is dropped here.
+            m_timedObjects.RemoveAll(_go => _go == null);
+
             // Only objects in m_timedObjects are ticked.
             foreach(GameObject _go in m_timedObjects)
             {
