@@ -180,6 +180,7 @@ public class SpellTests : PlayerScene
         var wand = Armed();
         var spell = Shoot(wand);
         Hit(spell, victim);
+        Frames(1);   // later physics steps keep a halted or stuck spell still
         var body = spell.GetComponent<Rigidbody>();
         bool stuck = behavior == SpellCollisionBehavior.SticksTo || behavior == SpellCollisionBehavior.SnapsToCenter;
         Assert.Equal(80f, victim.Health);
@@ -217,6 +218,18 @@ public class SpellTests : PlayerScene
         Assert.Equal(health, victim.Health);
     }
 
+    [Fact]
+    public void TrackingSpellsTurnToTheirTarget()
+    {
+        stats.TargettingBehavior = SpellTargettingBehavior.TrackTarget;
+        stats.Graph_BaseTrackingRate = Flat(1);
+        var spell = Shoot(Armed());
+        spell.SetTargetViewID(victim.photonView.ViewID);
+        spell.transform.rotation = Quaternion.Euler(0, 90, 0);
+        Frames(1);
+        Near((victim.transform.position - spell.transform.position).normalized, spell.transform.forward);
+    }
+
     [Theory]
     [InlineData(true, true, 1.1f, false)]   // lifetime 1 s: back to the wand
     [InlineData(true, false, 1.1f, true)]   // or it stops where it is
@@ -234,6 +247,7 @@ public class SpellTests : PlayerScene
         var spell = Shoot(Armed());
         EngineHost.RunSeconds(seconds);
         Assert.Equal(flying, spell.gameObject.activeSelf);
+        if (flying) Assert.Equal(cache ? 10f : 0f, spell.GetComponent<Rigidbody>().velocity.magnitude, 2);   // spent without caching: it stops
         if (lifetime && seconds < 1) Assert.InRange(spell.Damage, 2.5f, 4f);
     }
 
@@ -312,6 +326,12 @@ public class SpellTests : PlayerScene
         Assert.Equal(valid, SpellType.IsValidType(b));
         Assert.Equal(!valid, !new Spell(b, SpellPrefab(b.Primary), "X"));
         Assert.True(SpellType.IsValidType(SpellType.Random()));
+    }
+
+    [Fact]
+    public void DefaultHitBehaviorsServeAsKeys()
+    {
+        Assert.Contains(new HitBehavior(), new System.Collections.Generic.HashSet<HitBehavior> { default(HitBehavior) });
     }
 
     [Fact]

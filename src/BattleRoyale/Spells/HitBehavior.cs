@@ -51,7 +51,7 @@ namespace BattleRoyale.Spells
                     // Defined as the negation of == so the two operators cannot disagree.
                     return !(h1 == h2);
                 }
-                public override bool Equals(object obj) => base.Equals(obj);
+                public override bool Equals(object obj) => obj is HitBehavior _other && Equals(_other);
                 private bool Equals(HitBehavior _hitBehavior)
                 {
                     return this == _hitBehavior;
@@ -59,14 +59,14 @@ namespace BattleRoyale.Spells
             #endregion
             /// <summary>
             /// Summing makes the hash ignore which field holds which value. A null
-            /// Graph_BonusDamage, as in a default value, throws here.
+            /// Graph_BonusDamage, as in a default value, counts as 0.
             /// </summary>
             public override int GetHashCode()
                 => CanHit.GetHashCode()
                     + CollisionBehavior.GetHashCode()
                     + Damages.GetHashCode()
                     + DealsBonusDamage.GetHashCode()
-                    + ((object)Graph_BonusDamage).GetHashCode()
+                    + (((object)Graph_BonusDamage != null) ? Graph_BonusDamage.GetHashCode() : 0)
                     + SP_BonusDamage.GetHashCode(); // StatScalingParam
         #endregion
     }

@@ -77,8 +77,8 @@ namespace BattleRoyale.Spells
         public override string ToString()
         {
             // Only an empty Name falls back; a null Name is returned as is, and a null prefab
-            // throws here.
-            return (Name != "") ? Name : Type.ToString() + " " + SpellPrefab.name;
+            // leaves the type alone.
+            return (Name != "") ? Name : Type.ToString() + (SpellPrefab ? " " + SpellPrefab.name : "");
         }
 
         public Color[] GetDefaultColors()

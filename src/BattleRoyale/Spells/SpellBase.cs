@@ -294,6 +294,7 @@ namespace BattleRoyale.Spells
                     }
 
                     GetComponent<Rigidbody>().velocity = Vector3.zero;
+                    m_canMove = false;
                     break;
 
                 case SpellCollisionBehavior.SticksTo:
@@ -447,6 +448,7 @@ namespace BattleRoyale.Spells
                     }
 
                     GetComponent<Rigidbody>().velocity = Vector3.zero;
+                    m_canMove = false;
                     break;
 
                 case SpellCollisionBehavior.SticksTo:
@@ -610,6 +612,7 @@ namespace BattleRoyale.Spells
                     }
 
                     GetComponent<Rigidbody>().velocity = Vector3.zero;
+                    m_canMove = false;
                     break;
 
                 case SpellCollisionBehavior.SticksTo:
@@ -699,9 +702,9 @@ namespace BattleRoyale.Spells
                     }
                     else
                     {
-                        // When the lifetime ends without caching, velocity is zeroed here, but
-                        // HandleDynamicValues sets it again later in the same FixedUpdate.
+                        // When the lifetime ends without caching, the spell stops where it is.
                         GetComponent<Rigidbody>().velocity = Vector3.zero;
+                        m_canMove = false;
                     }
                 }
             }
@@ -724,11 +727,20 @@ namespace BattleRoyale.Spells
                         }
 
                         DistanceTravelled = 0f;
-                        SourceWand.CacheSpellInstance(this.gameObject);
+
+                        if (SourceWand)
+                        {
+                            SourceWand.CacheSpellInstance(this.gameObject);
+                        }
+                        else
+                        {
+                            DestroySpell();
+                        }
                     }
                     else
                     {
                         GetComponent<Rigidbody>().velocity = Vector3.zero;
+                        m_canMove = false;
                     }
                 }
             }
@@ -884,7 +896,7 @@ namespace BattleRoyale.Spells
                 return;
             }
 
-            Quaternion _rot = Quaternion.FromToRotation(transform.forward, _dir);
+            Quaternion _rot = Quaternion.FromToRotation(transform.forward, _dir) * transform.rotation;
 
             // The slerp factor comes from the tracking-rate curve for this spell's scaling
             // parameter and is applied each fixed step.
@@ -985,9 +997,12 @@ namespace BattleRoyale.Spells
                 _tr.widthMultiplier = Size / 2f;
             }
             
-            // This runs last in FixedUpdate, so velocity always ends up along the nose at the
-            // curved speed, overriding earlier zeroing.
-            GetComponent<Rigidbody>().velocity = transform.forward * Speed;
+            // This runs last in FixedUpdate, so a moving spell's velocity ends up along the nose
+            // at the curved speed; a halted or stuck spell stays still.
+            if (m_canMove)
+            {
+                GetComponent<Rigidbody>().velocity = transform.forward * Speed;
+            }
         } 
         #endregion
 
@@ -1068,7 +1083,7 @@ namespace BattleRoyale.Spells
                     {
                         // Chargeable spells read the curve at the ratio of mana charged to the
                         // maximum charge.
-                        _value = _statCurve.Evaluate(((int)ManaCharge / Stats.MaxChargeValue));
+                        _value = _statCurve.Evaluate((ManaCharge / Stats.MaxChargeValue));
                     }
                     else
                     {
