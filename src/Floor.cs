@@ -28,8 +28,8 @@ public class Floor : GridObject
     public override bool Validate(GridNode gridNode, Transform gizmo)
     {
         GridNode currentNode = gridNode;
-        bool hasNeighbour = gridNode.HasNeighbour(gizmo, GridBase, GetBlockType()).isAvailable;
-        bool block = currentNode.InUse(BlockType.Floor, Direction.Down);
+        bool hasNeighbour = currentNode != null && currentNode.HasNeighbour(gizmo, GridBase, GetBlockType()).isAvailable;
+        bool block = currentNode != null && currentNode.InUse(BlockType.Floor, Direction.Down);
 
         if (currentNode != null)
         {

@@ -20,7 +20,8 @@ public class MaterialDrainValue : MonoBehaviour
     [SerializeField]
     private bool enableDebugMessages;
 
-    public int Index { get; private set; }
+    // -1 until Start, so a prefab asset or an object that never started matches no index.
+    public int Index { get; private set; } = -1;
     
     [Range(0.0f, 1.0f)]
     private float             m_depletionPerc = 0; // At 1.0 it is fully drained
@@ -30,11 +31,11 @@ public class MaterialDrainValue : MonoBehaviour
 
     private float             m_cubedRoot;         // The cubed root of the volume. Used in it's calculation for total energy   
 
-    private Material[]        m_objMats;           // All materials on the object are stored in this array
+    private Material[]        m_objMats = new Material[0]; // All materials on the object are stored in this array
 
     private Material[]        m_energyMats;        // Shared materials used to send the energy to be stored
 
-    private List<Color>       m_objColors;     // All the materials colors                                         
+    private List<Color>       m_objColors = new List<Color>(); // All the materials colors (none without a renderer)
 
     private DrainType         m_drainType;         // The type of drain the object is (Color Changer, Tinkercad, Llama)                
 
@@ -209,8 +210,9 @@ public class MaterialDrainValue : MonoBehaviour
         float drainAmount = m_drainType == DrainType.Llama ? 15F : 5;
       
         // This is the share of total energy drained this frame. At 5 per second, 60 fps and a
-        // total of 0.5, about 0.167 drains per frame, so the object empties in about 0.1 s.
-        var drainPerc = (Time.deltaTime * drainAmount) / m_totalEnergy;
+        // total of 0.5, about 0.167 drains per frame, so the object empties in about 0.1 s. An
+        // object too small to hold any energy empties at once.
+        var drainPerc = m_totalEnergy > 0 ? (Time.deltaTime * drainAmount) / m_totalEnergy : 1f;
 
         if (enableDebugMessages) { Debug.Log("Energy drained this frame is " + drainPerc); }
 

@@ -155,6 +155,7 @@ public class BuildingTests : World
         Assert.Equal(new Vector3(2.5f, 2.5f, 2.5f), node.block.transform.position);
         Assert.Same(node, node.block.GetComponent<BlockHealth>().gridNode);
         Assert.Equal(10.48, player.BuildEnergy, 0.1);
+        Assert.False(floor.Validate(null, floor.blockGizmo.transform));   // aimed off the grid
     }
 
     public static IEnumerable<object[]> DrainCases()
@@ -215,6 +216,25 @@ public class BuildingTests : World
             Assert.Equal(held + 12.48, Sum(player), 0.1);
             Assert.Equal(6.24, list[list.Count - 1].amount, 0.1);
         }
+    }
+
+    // Too small to hold energy, or its model a child with no renderer of its own: it empties at once.
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void ObjectsWithoutEnergyEmptyAtOnce(bool pebble)
+    {
+        MakeIsland(false);
+        var target = pebble ? Box("Pebble", new Vector3(0, 6, 15), Vector3.one * 0.3f, Mat("Grey", Color.grey)) : Make("Statue");
+        if (!pebble) Box("Model", new Vector3(0, 6, 15), new Vector3(10, 10, 10)).transform.SetParent(target.transform);
+        target.AddComponent<MaterialDrainValue>();
+        EnterBuildMode();
+        Aim(new Vector3(0, 6, 0), Vector3.zero);
+        EngineHost.HoldKey(KeyCode.U);
+        Frames(10);
+        Assert.True(target.GetComponent<MaterialDrainValue>().IsDepleted);
+        Assert.Equal(0f, player.gainedEnergy);
+        Assert.Equal(pebble ? 0.1f : 0f, Sum(player), 3);
     }
 
     [Theory]
@@ -302,11 +322,16 @@ public class BuildingTests : World
         PhotonNetwork.ConnectUsingSettings();
         PhotonNetwork.CreateRoom("island");
         MakeIsland(false);
+        var barrel = Box("Barrel", Vector3.zero, Vector3.one, Mat("Oak", Color.red));
+        barrel.SetActive(false);   // hidden from the start, like a prefab asset it never starts
+        barrel.AddComponent<MaterialDrainValue>();
+        var crate = Box("Crate", new Vector3(0, 6, 15), new Vector3(10, 10, 10), Mat("Red", Color.red));
+        crate.AddComponent<MaterialDrainValue>();
         gridHandler.StartCoroutine(gridHandler.InitializeGrid());
         // The room sees this player loading (StartMatch and CircleScript wait for it).
         Assert.Equal(true, PhotonNetwork.LocalPlayer.CustomProperties["loading"]);
         PhotonStandIn.Deliver(build.GetComponent<PhotonView>(), "NetworkBuiltObjects",
-            new[] { 70 }, new[] { 90f }, new byte[] { 0 }, new[] { 70 }, new[] { 40f }, new int[0], new float[0]);
+            new[] { 70 }, new[] { 90f }, new byte[] { 0 }, new[] { 70 }, new[] { 40f }, new[] { 0 }, new[] { 0.5f });
         Assert.True(GridHandler.initializing);
         Assert.Empty(Object.FindObjectsOfType<BlockHealth>());
 
@@ -316,6 +341,7 @@ public class BuildingTests : World
         GameObject block = grid.GetNode(70).block;
         Assert.Equal(90, block.transform.eulerAngles.y, 0.01);
         Assert.Equal(60f, block.GetComponent<BlockHealth>().health);
+        Assert.Equal(0.5f, crate.GetComponent<MeshRenderer>().material.GetFloat("_Grayscale"));   // not the barrel
     }
 
     [Theory]
