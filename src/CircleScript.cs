@@ -28,6 +28,7 @@ public class CircleScript : MonoBehaviour
     private float startSize = 900;
     private Vector2 lastPoints;
     private PhotonView view;
+    private IEnumerator m_stormDamage;
     [SerializeField]
     private CircleTimeDisplay circleTimeDisplay;
 
@@ -208,7 +209,13 @@ public class CircleScript : MonoBehaviour
 
             audioManager.PlaySound2D(exitTheCircleNoise);
             audioManager.PlayMusic(outsideTheCircleMusic, 1);
-            StartCoroutine(PlayerInStorm(col.gameObject));
+            // A damage loop left from an earlier exit ends, so at the edge the storm hurts once a second.
+            if (m_stormDamage != null)
+            {
+                StopCoroutine(m_stormDamage);
+            }
+            m_stormDamage = PlayerInStorm(col.gameObject);
+            StartCoroutine(m_stormDamage);
         }
     }
 

@@ -340,6 +340,14 @@ public class MatchTests : World
         Assert.Equal(-150, circle.position.y);
         Assert.InRange(new Vector2(circle.position.x, circle.position.z).magnitude, 0, 281.8f);
         Assert.StartsWith("Storm in", stormTime.circleTimeText.text);
+
+        // Out, in and out again within a second, as at the edge: still one hit a second.
+        storm.gameObject.SendMessage("OnTriggerExit", player.GetComponent<Collider>());
+        EngineHost.RunSeconds(0.7f);
+        storm.gameObject.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+        storm.gameObject.SendMessage("OnTriggerExit", player.GetComponent<Collider>());
+        EngineHost.RunSeconds(2.6f);
+        Assert.Equal(89, player.Health);   // four hits at the second round's 2
     }
 
     [Fact]
