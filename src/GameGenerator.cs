@@ -26,6 +26,7 @@ public class GameGenerator : MonoBehaviour
     private LootChestScript[] arrayOfLoot;
 
     private PhotonView view;
+    private bool m_roomSeedRead;
 
     public GridHandler gridHandler;
 
@@ -42,7 +43,7 @@ public class GameGenerator : MonoBehaviour
 
             if (view && PhotonNetwork.IsConnected)
             {
-                if (SceneManager.GetActiveScene().name != "Launcher" && SceneManager.GetActiveScene().name != "BR - Esports Launcher")
+                if (SceneManager.GetActiveScene().name != "Launcher" && SceneManager.GetActiveScene().name != "Esports Launcher")
                 {
                     GetRoomSeed();
                 }
@@ -91,7 +92,9 @@ public class GameGenerator : MonoBehaviour
 
         PhotonNetwork.CurrentRoom.SetCustomProperties(roomSeed);
         
-        GetRoomSeed();
+        // The room's copy of the seed arrives only when the server confirms it, so the host uses
+        // its own.
+        SetRandomSeed(randomSeed, hostName);
 
         if (!view) view = GetComponent<PhotonView>();
         view.RPC("GetRoomSeed", RpcTarget.OthersBuffered);
@@ -100,6 +103,10 @@ public class GameGenerator : MonoBehaviour
     [PunRPC]
     void GetRoomSeed()
     {
+        // A client that joins after the host sent the seed reads it in Awake and again from the
+        // buffered RPC; the island is generated once.
+        if (m_roomSeedRead) return;
+        m_roomSeedRead = true;
         PhotonNetwork.CurrentRoom.CustomProperties.TryGetValue("room_seed", out object seed);
         oldSeed = (int) seed;
         Random.InitState((int)seed);

@@ -217,6 +217,9 @@ public class LobbyTests : World
         string first = Island();
         SceneManager.LoadScene("GameIsland");
         Frames(10);
+        // A client joining now reads the seed in Awake and gets the host's buffered RPC too.
+        PhotonStandIn.Deliver(UnityEngine.Object.FindObjectOfType<GameGenerator>().GetComponent<PhotonView>(), "GetRoomSeed");
+        Frames(10);
 
         Assert.Equal(first, Island());
         var placed = UnityEngine.Object.FindObjectOfType<GameGenerator>().transform.Cast<Transform>().ToList();
@@ -228,6 +231,19 @@ public class LobbyTests : World
         Assert.All(placed, l => Assert.InRange(l.GetComponentsInChildren<LootChestScript>().Length, 5, 8));
         Assert.False(GridHandler.initializing);
         Assert.Equal(false, PhotonNetwork.LocalPlayer.CustomProperties["loading"]);
+    }
+
+    [Fact]
+    public void TheEsportsLauncherReadsNoSeedBeforeARoomIsJoined()
+    {
+        string error = null;
+        Application.logMessageReceived += (msg, trace, type) => { if (type == LogType.Exception) error = msg; };
+        EngineHost.SetBuildScenes("Launcher", "GameIsland", "Esports Launcher");
+        EngineHost.RegisterScene("Esports Launcher", () => MakeGenerator());
+        PhotonNetwork.ConnectUsingSettings();
+        PhotonNetwork.LeaveRoom();   // connected, in no room yet
+        SceneManager.LoadScene("Esports Launcher");
+        Assert.Null(error);
     }
 
     [Theory]
