@@ -1312,13 +1312,15 @@ public class PlayerBase : MonoBehaviourPunCallbacks
         if(!_script)
         {
             Destroy(_item);
+            return;
         }
 
         //Drop event called before removal
         _script.HandleDrop();
 
-        if (Inventory.IndexOf(_item) >= 0)
-            Inventory[Inventory.IndexOf(_item)] = null;
+        int _slot = Inventory.IndexOf(_item);
+        if (_slot >= 0)
+            Inventory[_slot] = null;
         EquippedItem = null;
         NewWandScript _wand = _item.GetComponent<NewWandScript>();
         PotionScript _pot = _item.GetComponent<PotionScript>();
@@ -1363,7 +1365,7 @@ public class PlayerBase : MonoBehaviourPunCallbacks
             }
         }
 
-        ItemDisplays.itemDisplay.RemoveItem(activeItemNum);
+        ItemDisplays.itemDisplay.RemoveItem(_slot);
     }
 
     #endregion
