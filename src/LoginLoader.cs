@@ -43,7 +43,13 @@ public class LoginLoader : MonoBehaviour
             yield return null;
         }
 
-        GameVersion serverGameVersion = JsonUtility.FromJson<GameVersion>(www.downloadHandler.text);
+        // A failed request or a body that is not JSON leaves no server version.
+        GameVersion serverGameVersion = null;
+        if (www.error == null)
+        {
+            try { serverGameVersion = JsonUtility.FromJson<GameVersion>(www.downloadHandler.text); }
+            catch (ArgumentException) { }
+        }
 
         if (serverGameVersion == null)
         {

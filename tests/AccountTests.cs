@@ -412,7 +412,8 @@ public class AccountTests : World
     [InlineData("{\"version\":\"2022_07_01\"}", 200, "old", "Error:Client version failed to validate!")]
     [InlineData("{\"version\":\"1.4.2\"}", 200, "login", "Log:Server version still using old naming conventions.")]
     [InlineData("{\"version\":\"2022_06\"}", 200, "old", "Log:Client and Server versions do not use the same naming conventions.")]
-    [InlineData("", 500, "login", "Error:Web request failed!")]
+    [InlineData("{\"error\":\"Internal Server Error\"}", 500, "login", "Error:Web request failed!")]
+    [InlineData("<html>Sign in to the network</html>", 200, "login", "Error:Web request failed!")]
     public void J5_Version_check_picks_the_canvas_and_reports_on_the_debug_channel(string body, int status, string canvas, string message)
     {
         var logs = new System.Collections.Generic.List<string>();

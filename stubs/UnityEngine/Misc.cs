@@ -26,12 +26,12 @@ namespace UnityEngine
     {
         static readonly JsonSerializerOptions s_Options = new JsonSerializerOptions { IncludeFields = true };
 
-        // Empty or unreadable text gives null (default).
+        // Empty text gives null (default); text that is not JSON throws ArgumentException, as Unity's does.
         public static T FromJson<T>(string json)
         {
             if (string.IsNullOrWhiteSpace(json)) return default(T);
             try { return JsonSerializer.Deserialize<T>(json, s_Options); }
-            catch (JsonException) { return default(T); }
+            catch (JsonException e) { throw new ArgumentException("JSON parse error: " + e.Message); }
         }
     }
 
@@ -87,7 +87,8 @@ namespace UnityEngine.Networking
     }
 
     // A real HTTP GET run in the background. UNITY_WEB_HOST (e.g. http://127.0.0.1:5080), when set, replaces the
-    // scheme, host and port of the URL. On failure (no answer or an error status) the text is empty and error set.
+    // scheme, host and port of the URL. On an error status error is set and the text holds the body; with no answer
+    // the text is empty.
     public class UnityWebRequest
     {
         static readonly HttpClient s_Client = new HttpClient { Timeout = TimeSpan.FromSeconds(15) };
@@ -116,8 +117,8 @@ namespace UnityEngine.Networking
                     using (HttpResponseMessage r = await s_Client.GetAsync(target))
                     {
                         string body = await r.Content.ReadAsStringAsync();
-                        if (r.IsSuccessStatusCode) downloadHandler.text = body;
-                        else error = "HTTP/1.1 " + (int)r.StatusCode + " " + r.ReasonPhrase;
+                        downloadHandler.text = body;
+                        if (!r.IsSuccessStatusCode) error = "HTTP/1.1 " + (int)r.StatusCode + " " + r.ReasonPhrase;
                     }
                 }
                 catch (Exception e) { error = e.Message; }
