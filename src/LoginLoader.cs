@@ -50,6 +50,7 @@ public class LoginLoader : MonoBehaviour
             try { serverGameVersion = JsonUtility.FromJson<GameVersion>(www.downloadHandler.text); }
             catch (ArgumentException) { }
         }
+        www.Dispose();
 
         if (serverGameVersion == null)
         {

@@ -89,7 +89,7 @@ namespace UnityEngine.Networking
     // A real HTTP GET run in the background. UNITY_WEB_HOST (e.g. http://127.0.0.1:5080), when set, replaces the
     // scheme, host and port of the URL. On an error status error is set and the text holds the body; with no answer
     // the text is empty.
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         static readonly HttpClient s_Client = new HttpClient { Timeout = TimeSpan.FromSeconds(15) };
         volatile bool m_Done;
@@ -126,5 +126,7 @@ namespace UnityEngine.Networking
             });
             return new UnityWebRequestAsyncOperation { webRequest = this };
         }
+
+        public void Dispose() { }
     }
 }
