@@ -102,10 +102,10 @@ public class WeekendTournamentDisplay : MonoBehaviour {
                     isValidTournamentTime = true;
 
 
-                    if ((ClockInfoUTC.Day >= 27 && ClockInfoUTC.Day <= 30) || (ClockInfoUTC.Day >= 1 && ClockInfoUTC.Day <= 3))
+                    if (ClockInfoUTC.Day >= TournamentStart.Day)
                     {
                         // Counts as started from Wednesday at the offset hour until Monday before
-                        // the offset hour, but only on the day-of-month ranges above.
+                        // the offset hour, but only from the start day on.
                         if ((ClockInfoUTC.DayOfWeek == DayOfWeek.Wednesday && ClockInfoUTC.Hour >= hoursToAddToUTC)
                             || (ClockInfoUTC.DayOfWeek == DayOfWeek.Thursday || ClockInfoUTC.DayOfWeek == DayOfWeek.Friday || ClockInfoUTC.DayOfWeek == DayOfWeek.Saturday || ClockInfoUTC.DayOfWeek == DayOfWeek.Sunday)
                             || (ClockInfoUTC.DayOfWeek == DayOfWeek.Monday && ClockInfoUTC.Hour < hoursToAddToUTC))

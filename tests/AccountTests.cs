@@ -552,6 +552,9 @@ public class AccountTests : World
         Assert.True(t.tournamentDataUI.activeSelf);
         Assert.Equal("Position #2", t.tournamentPosition.text);
         Assert.Equal("4 wins", t.tournamentXP.text);
+
+        t = BuildTournament(new DateTime(2026, 11, 26, 10, 0, 0)); // Thanksgiving Thursday; the event began Wednesday the 25th
+        Assert.True(t.tournamentDataUI.activeSelf);
     }
 
     [Theory]
