@@ -305,6 +305,10 @@ public class AccountTests : World
         s.form.AttemptLogin();
         Assert.True(s.menu.activeSelf);
         Assert.False(s.popup.activeSelf);
+
+        s = BuildLegacy("Ann@Example.org", "secret1", "secret1");
+        s.form.AttemptCreateAccount();
+        Assert.True(s.menu.activeSelf);
     }
 
     [Theory]
