@@ -221,7 +221,8 @@ public class PlayFabUserAuthenticationController : MonoBehaviour
         
       
         // These calls are asynchronous and none waits for another, so the menu opens before any of
-        // them answers.
+        // them answers. The id is stored first, as the test-user check reads it.
+        PersistentData.localPlayerData.playFabId = result.PlayFabId;
         RetrieveLocalPlayerInfo();
        
         RunQueryParamsHandlers();

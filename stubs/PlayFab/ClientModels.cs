@@ -6,7 +6,7 @@ namespace PlayFab.ClientModels
 {
     public class LoginWithPlayFabRequest { public string Username; public string Password; public string TitleId; }
     public class LoginWithEmailAddressRequest { public string Email; public string Password; public string TitleId; }
-    public class LoginResult { }
+    public class LoginResult { public string PlayFabId; }
 
     public class RegisterPlayFabUserRequest
     {

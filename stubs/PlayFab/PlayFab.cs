@@ -135,7 +135,7 @@ namespace PlayFab
         static LoginResult SignIn(PlayFabStandIn.Account a)
         {
             PlayFabStandIn.Current = a;
-            return new LoginResult();
+            return new LoginResult { PlayFabId = a.PlayFabId };
         }
 
         public static void LoginWithPlayFab(LoginWithPlayFabRequest request, Action<LoginResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
