@@ -63,7 +63,7 @@ public static class PlayfabCloudScriptAPI
 
     static void OnSuccessCallback(ExecuteCloudScriptResult result)
     {
-        DebugChannelSO.OverrideRaise(nameof(PlayfabCloudScriptAPI), (result.FunctionResult.ToString()), new Color(1f, 0.5f, 0.1f), DebugChannelSO.Severity.Log);
+        DebugChannelSO.OverrideRaise(nameof(PlayfabCloudScriptAPI), (result.FunctionResult?.ToString()), new Color(1f, 0.5f, 0.1f), DebugChannelSO.Severity.Log);
     }
 
     static void OnErrorShared(PlayFabError error)
