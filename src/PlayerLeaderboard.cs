@@ -71,6 +71,8 @@ public class PlayerLeaderboard : MonoBehaviour
             }
         }, UpdateLeaderboardAroundPlayer, (PlayFabError error) =>
         {
+            // Cleared so that choosing the same statistic again retries the fetch.
+            currentStatisticFullShown = null;
             Debug.LogError(error.GenerateErrorReport());
         }, null);
     }
