@@ -325,9 +325,10 @@ public class WeekendTournamentDisplay : MonoBehaviour {
 
         countDownStart.text = countDownString;
 
-        // The slider fills as the start approaches. 6960 = 4·1440 + 20·60. For example, 2 days
-        // left gives 2880 minutes remaining and a value of (6960 − 2880) / 6960 ≈ 0.59.
-        int totalMinutes = 6960; // 4 days + 20 hours
+        // The slider fills as the start approaches. 7200 = 5·1440, Monday to Saturday at the offset
+        // hour. For example, 2 days left gives 2880 minutes remaining and a value of
+        // (7200 − 2880) / 7200 = 0.6.
+        int totalMinutes = 7200; // 5 days
         int minutesRemaining = ((timeLeftToStartDays * 24 * 60) + (timeLeftToStartHours * 60) + (timeLeftToStartMins));
 
         countdownSlider.value = (float)(totalMinutes - minutesRemaining) / (float)totalMinutes;
@@ -377,7 +378,7 @@ public class WeekendTournamentDisplay : MonoBehaviour {
             
             countDownStart.text = countdown;
 
-            int totalMinutes = 6960; // 4 days + 20 hours
+            int totalMinutes = 7200; // 5 days
             int minutesRemaining = (hours * 60 + mins);
 
             countdownSlider.value = (float)(totalMinutes - minutesRemaining) / (float)totalMinutes;

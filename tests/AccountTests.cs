@@ -549,7 +549,7 @@ public class AccountTests : World
 
         var t = BuildTournament(new DateTime(2026, 12, 9, 10, 0, 0)); // Wednesday
         Assert.Equal("starts in\n2 days 18 hours ", t.countDownStart.text);
-        Assert.Equal((6960f - 3960f) / 6960f, t.countdownSlider.value, 4);
+        Assert.Equal((7200f - 3960f) / 7200f, t.countdownSlider.value, 4);
         Assert.True(t.countDownUI.activeSelf);
 
         t = BuildTournament(new DateTime(2026, 12, 13, 10, 0, 0)); // Sunday
