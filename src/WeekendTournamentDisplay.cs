@@ -172,8 +172,8 @@ public class WeekendTournamentDisplay : MonoBehaviour {
     }
     
     /// <summary>
-    /// Fallback when there is no data UI. All children of countDownUI are hidden so only its own
-    /// text shows.
+    /// Fallback when there is no data UI or its request fails. All children of countDownUI are
+    /// hidden so only its own text shows.
     /// </summary>
     private void WeekendTournamentStarted(string specialTournamentText = "")
     {
@@ -209,7 +209,7 @@ public class WeekendTournamentDisplay : MonoBehaviour {
         // before showing anything.
         var request = new GetLeaderboardAroundPlayerRequest { StatisticName = "WeekendTournamentWins", MaxResultsCount = 1};
 
-        // No error callback is given, so a failed request leaves the data UI hidden.
+        // A failed request leaves the data UI hidden and shows the started text instead.
         PlayFabClientAPI.GetLeaderboardAroundPlayer( 
             request, 
             results => 
@@ -229,7 +229,7 @@ public class WeekendTournamentDisplay : MonoBehaviour {
                     }
                 }
             }, 
-            null, null, null);
+            error => WeekendTournamentStarted(specialTournamentText), null, null);
     }
 
     /// <summary>
