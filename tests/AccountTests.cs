@@ -12,12 +12,10 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// J1-J9: sign-up, referral, login, the legacy form, the version check, statistics, leaderboard,
+// Sign-up, referral, login, the legacy form, the version check, statistics, leaderboard,
 // weekend tournament and cloud script, through the login scene's own components on the PlayFab stand-in.
 public class AccountTests : World
 {
-    const string Popped = "popup";
-
     public AccountTests()
     {
         PlayFabSettings.TitleId = "5EED";
@@ -125,7 +123,7 @@ public class AccountTests : World
     }
 
     [Fact]
-    public void J1_SignUp_registers_stores_moodle_name_credits_referrer_and_opens_menu()
+    public void SignUp_registers_stores_moodle_name_credits_referrer_and_opens_menu()
     {
         string merlin = PlayFabStandIn.AddPlayer("merlin", "merlin@example.org", "wizard1", "merlin");
         var s = BuildLogin();
@@ -161,7 +159,7 @@ public class AccountTests : World
     [InlineData("merlin", "secret1", null, "", "Username not available. Please choose another.", "5EED")]
     [InlineData("Kim42", "secret1", null, "merlin@example.org", "Email Address not available.  Please try a new one.", "5EED")]
     [InlineData("Kim42", "secret1", null, "", "Invalid Title ID", null)]
-    public void J1_SignUp_refusals_show_their_popup_and_register_nobody(string user, string pass, string confirm, string email, string popup, string titleId)
+    public void SignUp_refusals_show_their_popup_and_register_nobody(string user, string pass, string confirm, string email, string popup, string titleId)
     {
         PlayFabStandIn.AddPlayer("merlin", "merlin@example.org", "wizard1");
         PlayFabSettings.TitleId = titleId;
@@ -176,7 +174,7 @@ public class AccountTests : World
     }
 
     [Fact]
-    public void J2_Referral_known_name_becomes_sharedBy_and_opens_signup_after_two_seconds()
+    public void Referral_known_name_becomes_sharedBy_and_opens_signup_after_two_seconds()
     {
         PlayFabStandIn.AddPlayer("merlin", "merlin@example.org", "wizard1");
         var s = BuildLogin();
@@ -204,7 +202,7 @@ public class AccountTests : World
     [Theory]
     [InlineData("nobody", "Account Not Found", false)]
     [InlineData("", null, true)]
-    public void J2_Referral_unknown_name_pops_up_and_empty_goes_straight_to_signup(string typed, string popup, bool signup)
+    public void Referral_unknown_name_pops_up_and_empty_goes_straight_to_signup(string typed, string popup, bool signup)
     {
         var s = BuildLogin();
         s.auth.formType = PlayFabUserAuthenticationController.FormType.Shared;
@@ -218,7 +216,7 @@ public class AccountTests : World
     }
 
     [Fact]
-    public void J2_WhatIsThis_explains_the_referral()
+    public void WhatIsThis_explains_the_referral()
     {
         var s = BuildLogin();
         s.auth.WhatIsThis();
@@ -226,7 +224,7 @@ public class AccountTests : World
     }
 
     [Fact]
-    public void J3_Login_sets_display_name_fills_data_loads_stats_and_board_reports_test_user_and_opens_menu()
+    public void Login_sets_display_name_fills_data_loads_stats_and_board_reports_test_user_and_opens_menu()
     {
         string kim = PlayFabStandIn.AddPlayer("kim", "kim@example.org", "secret1");
         PlayFabStandIn.SetStatistic(kim, "Wins", 3);
@@ -254,7 +252,7 @@ public class AccountTests : World
     [InlineData("kim@example.org", "secret1", null, "liveUser")]
     [InlineData("kim", "wrong12", "Invalid Email or Password. Please re-enter your information.", null)]
     [InlineData("kim", "short", "Password needs to be between 6 and 100 characters long", null)]
-    public void J3_Login_falls_back_to_email_and_refuses_wrong_entries(string typed, string pass, string popup, string analytics)
+    public void Login_falls_back_to_email_and_refuses_wrong_entries(string typed, string pass, string popup, string analytics)
     {
         PlayFabStandIn.AddPlayer("kim", "kim@example.org", "secret1");
         PlayFabStandIn.SetTitleData("testUsers", "[]");
@@ -294,7 +292,7 @@ public class AccountTests : World
     }
 
     [Fact]
-    public void J4_Legacy_form_registers_by_email_then_logs_in()
+    public void Legacy_form_registers_by_email_then_logs_in()
     {
         var s = BuildLegacy("kim@example.org", "secret1", "secret1");
         s.form.AttemptCreateAccount();
@@ -318,7 +316,7 @@ public class AccountTests : World
     [InlineData("create", "new@example.org", "secret1", "", null, "Passwords do not match")]
     [InlineData("create", "new@example.org", "short", "short", null, "Password needs to be between 6 and 100 characters long")]
     [InlineData("login", "not an email", "secret1", "", null, "Invalid Email address")]
-    public void J4_Legacy_form_prints_reasons_pops_up_and_tints_email(string action, string email, string pass, string confirm, string popup, string printed)
+    public void Legacy_form_prints_reasons_pops_up_and_tints_email(string action, string email, string pass, string confirm, string popup, string printed)
     {
         PlayFabStandIn.AddPlayer(null, "kim@example.org", "secret1");
         var logs = new System.Collections.Generic.List<string>();
@@ -333,7 +331,7 @@ public class AccountTests : World
         Assert.False(s.menu.activeSelf);
     }
 
-    // J5: the loading scene's LoginLoader against a version server on this machine.
+    // The loading scene's LoginLoader against a version server on this machine.
     sealed class VersionServer : IDisposable
     {
         readonly HttpListener listener = new HttpListener();
@@ -396,7 +394,7 @@ public class AccountTests : World
     }
 
     [Fact]
-    public void J5_Newer_server_version_shows_old_version_canvas_and_download_page_opens()
+    public void Newer_server_version_shows_old_version_canvas_and_download_page_opens()
     {
         LoaderScene s;
         using (new VersionServer("{\"version\":\"2023_01_02\"}"))
@@ -418,7 +416,7 @@ public class AccountTests : World
     [InlineData("{\"version\":\"2022_06\"}", 200, "old", "Log:Client and Server versions do not use the same naming conventions.")]
     [InlineData("{\"error\":\"Internal Server Error\"}", 500, "login", "Error:Web request failed!")]
     [InlineData("<html>Sign in to the network</html>", 200, "login", "Error:Web request failed!")]
-    public void J5_Version_check_picks_the_canvas_and_reports_on_the_debug_channel(string body, int status, string canvas, string message)
+    public void Version_check_picks_the_canvas_and_reports_on_the_debug_channel(string body, int status, string canvas, string message)
     {
         var logs = new System.Collections.Generic.List<string>();
         Application.logMessageReceived += (m, st, t) => logs.Add(t + ":" + m);
@@ -433,7 +431,7 @@ public class AccountTests : World
     }
 
     [Fact]
-    public void J5_Already_logged_in_fetches_stats_instead_of_checking()
+    public void Already_logged_in_fetches_stats_instead_of_checking()
     {
         string kim = PlayFabStandIn.AddPlayer("kim", null, "secret1");
         PlayFabStandIn.SetStatistic(kim, "Wins", 4);
@@ -453,7 +451,7 @@ public class AccountTests : World
     }
 
     [Fact]
-    public void J6_Stats_sheet_shows_the_players_statistics()
+    public void Stats_sheet_shows_the_players_statistics()
     {
         string kim = SignIn("kim");
         PlayFabStandIn.SetStatistic(kim, "Wins", 2);
@@ -468,7 +466,7 @@ public class AccountTests : World
     }
 
     [Fact]
-    public void J7_Leaderboard_around_player_switches_yearly_and_all_time()
+    public void Leaderboard_around_player_switches_yearly_and_all_time()
     {
         for (int i = 1; i <= 8; i++)
         {
@@ -499,7 +497,7 @@ public class AccountTests : World
     }
 
     [Fact]
-    public void J7_Leaderboard_labels_matches_and_does_not_refetch_the_board_shown()
+    public void Leaderboard_labels_matches_and_does_not_refetch_the_board_shown()
     {
         string kim = SignIn("kim");
         PlayFabStandIn.SetStatistic(kim, "Completed Matches", 4);
@@ -513,7 +511,7 @@ public class AccountTests : World
         Assert.Equal("4\n", b.statList.text);
     }
 
-    // J8: the menu's tournament panel, its clock faked to a given UTC time through its debug settings.
+    // The menu's tournament panel, its clock faked to a given UTC time through its debug settings.
     static WeekendTournamentDisplay BuildTournament(DateTime utc, bool withDataUi = true)
     {
         var go = new GameObject("Tournament");
@@ -541,7 +539,7 @@ public class AccountTests : World
     }
 
     [Fact]
-    public void J8_Weekday_counts_down_and_weekend_shows_standings()
+    public void Weekday_counts_down_and_weekend_shows_standings()
     {
         string kim = SignIn("kim");
         PlayFabStandIn.SetStatistic(PlayFabStandIn.AddPlayer("ann", null, "secret1"), "WeekendTournamentWins", 9);
@@ -567,7 +565,7 @@ public class AccountTests : World
     [InlineData(2026, 11, 23, 10, "starts in\n1 day 18 hours ", true)]     // Monday before Thanksgiving week's Wednesday
     [InlineData(2026, 11, 28, 10, "Thanksgiving \nTournament\nStarted!", true)]
     [InlineData(2027, 7, 30, 10, "starts in\n18 hours ", false)]          // the 2019 summer event never opens again
-    public void J8_Tournament_windows(int y, int m, int d, int hour, string shown, bool thanksgiving)
+    public void Tournament_windows(int y, int m, int d, int hour, string shown, bool thanksgiving)
     {
         var t = BuildTournament(new DateTime(y, m, d, hour, 0, 0), withDataUi: false);
         string text = t.countDownStart.text;
@@ -577,7 +575,7 @@ public class AccountTests : World
     }
 
     [Fact]
-    public void J9_Cloud_script_results_reach_the_statistics_and_errors_reach_log_txt()
+    public void Cloud_script_results_reach_the_statistics_and_errors_reach_log_txt()
     {
         string kim = SignIn("kim");
         PlayfabCloudScriptAPI.SetWins(1);

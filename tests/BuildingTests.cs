@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// J18: energy drain and building, on an island with a build grid of 8 x 2 x 8 nodes of 5 units
+// Energy drain and building, on an island with a build grid of 8 x 2 x 8 nodes of 5 units
 // from (-20, 0, -20) over ground whose top is at y = 1: the lower row stands on the ground.
 public class BuildingTests : World
 {

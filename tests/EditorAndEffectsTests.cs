@@ -6,7 +6,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-// J23: level-editing helpers; J24: visual effects.
+// Level-editing helpers and visual effects.
 public class EditorAndEffectsTests : World
 {
     readonly List<(string text, LogType type)> logs = new List<(string, LogType)>();
@@ -35,7 +35,7 @@ public class EditorAndEffectsTests : World
         return mat;
     }
 
-    // ---------- J23 ----------
+    // ---------- Level-editing helpers ----------
 
     [Theory]
     [InlineData(RuntimePlatform.WindowsPlayer, true, true)]
@@ -158,7 +158,7 @@ public class EditorAndEffectsTests : World
         else Assert.Equal((expected, type.Value), Assert.Single(logs));
     }
 
-    // ---------- J24 ----------
+    // ---------- Visual effects ----------
 
     [Fact]
     public void EffectsAnimateFrameByFrame()

@@ -8,7 +8,7 @@ using UnityEngine.SceneManagement;
 using Xunit;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
 
-// J10 lobby and J11 map generation: the Launcher scene and GameIsland as their scene files join them.
+// The lobby and map generation: the Launcher scene and GameIsland as their scene files join them.
 public class LobbyTests : World
 {
     Launcher launcher;
@@ -89,7 +89,7 @@ public class LobbyTests : World
     }
 
     [Fact]
-    public void J10_QuickplayCreatesASeededRoom_SpawnsTheLocalPlayer_CountsTheRoom_AndCountsDownToTheIsland()
+    public void QuickplayCreatesASeededRoom_SpawnsTheLocalPlayer_CountsTheRoom_AndCountsDownToTheIsland()
     {
         launcher.QuickplaySubmit();
 
@@ -209,7 +209,7 @@ public class LobbyTests : World
     }
 
     [Fact]
-    public void J11_TheRoomSeedGivesEveryLoadTheSameNineLevelsAndChests_AndTheGridIsBuilt()
+    public void TheRoomSeedGivesEveryLoadTheSameNineLevelsAndChests_AndTheGridIsBuilt()
     {
         launcher.QuickplaySubmit();
         launcher.StartMatch();
@@ -261,7 +261,7 @@ public class LobbyTests : World
     }
 
     [Fact]
-    public void J11_ThePlayersLookComesFromTheGeneratorsLists_AndIsSentToTheOthers()
+    public void ThePlayersLookComesFromTheGeneratorsLists_AndIsSentToTheOthers()
     {
         launcher.QuickplaySubmit();
         var mine = GameObject.FindGameObjectWithTag("Player");

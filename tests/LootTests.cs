@@ -66,7 +66,7 @@ public class LootTests : PlayerScene
         EngineHost.ReleaseKey(KeyCode.E);
     }
 
-    // J12: a chest under a level fills from the generator's wands (gold guaranteed); pressing E at
+    // A chest under a level fills from the generator's wands (gold guaranteed); pressing E at
     // it throws the items out in a fan, where they spin, take their size and settle on the ground,
     // and the player can pick them up.
     [Fact]

@@ -11,7 +11,7 @@ using UnityEngine.UI;
 using Xunit;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
 
-// J13 match start, J16 defeat and round end, J17 storm, J19 spectating, J20 tutorial prompts: GameIsland's objects
+// Match start, defeat and round end, the storm, spectating and tutorial prompts: GameIsland's objects
 // built as its scene file holds them.
 public class MatchTests : World
 {
@@ -154,7 +154,7 @@ public class MatchTests : World
     }
 
     [Fact]
-    public void J13_Offline_WaitsForTheGrid_OpensTheMap_AndDropsThePlayerAtThePinAfter20Seconds()
+    public void Offline_WaitsForTheGrid_OpensTheMap_AndDropsThePlayerAtThePinAfter20Seconds()
     {
         var start = MakeStartMatch();
         EngineHost.RunSeconds(0.3f);
@@ -172,10 +172,10 @@ public class MatchTests : World
         EngineHost.ReleaseMouseButton(0);
         EngineHost.RunSeconds(20f);
 
-        var player = GameObject.FindGameObjectWithTag("Player").transform.position;
-        Assert.Equal(30, player.x, 2);
-        Assert.Equal(150.5f, player.y, 2);
-        Assert.Equal(-40, player.z, 2);
+        var landed = GameObject.FindGameObjectWithTag("Player").transform.position;
+        Assert.Equal(30, landed.x, 2);
+        Assert.Equal(150.5f, landed.y, 2);
+        Assert.Equal(-40, landed.z, 2);
         Assert.NotNull(UnityEngine.Object.FindObjectOfType<Llama>());
         Assert.False(MapScript.toggleMap);
         Assert.False(menuCamera.canRot);
@@ -186,7 +186,7 @@ public class MatchTests : World
     [InlineData("loaded")]
     [InlineData("forced")]
     [InlineData("spectator")]
-    public void J13_Online_WaitsForEveryMemberOrAForcedStart_ThenDropsTheLocalPlayerRandomly_OrSpectates(string how)
+    public void Online_WaitsForEveryMemberOrAForcedStart_ThenDropsTheLocalPlayerRandomly_OrSpectates(string how)
     {
         EngineHost.RegisterResource("player", EngineHost.MakePrefab(Tagged("Player", typeof(PhotonView))));
         Connect(spectating: how == "spectator");
@@ -223,7 +223,7 @@ public class MatchTests : World
     }
 
     [Fact]
-    public void J16_ADefeatedPlayerDropsOutAndSpectatesTheAttacker_TheLastOneStandingEndsTheRound_AndAllReturnToTheLobby()
+    public void ADefeatedPlayerDropsOutAndSpectatesTheAttacker_TheLastOneStandingEndsTheRound_AndAllReturnToTheLobby()
     {
         string id = LogIn();
         RegisterPlayer();
@@ -316,7 +316,7 @@ public class MatchTests : World
     }
 
     [Fact]
-    public void J17_Offline_TheStormWaitsShrinksToANewCentre_AndHurtsThePlayerEachSecondOutsideIt()
+    public void Offline_TheStormWaitsShrinksToANewCentre_AndHurtsThePlayerEachSecondOutsideIt()
     {
         RegisterPlayer();
         var player = ((GameObject)UnityEngine.Object.Instantiate(Resources.Load("player"), Vector3.up, Quaternion.identity)).GetComponent<PlayerBase>();
@@ -384,7 +384,7 @@ public class MatchTests : World
     }
 
     [Fact]
-    public void J19_ASpectatorFollowsAPlayer_ColoursEachMarkerOnce_TogglesTheMap_AndShowsSizedNameTags()
+    public void ASpectatorFollowsAPlayer_ColoursEachMarkerOnce_TogglesTheMap_AndShowsSizedNameTags()
     {
         RegisterPlayer();
         Connect(spectating: true);
@@ -435,7 +435,7 @@ public class MatchTests : World
     }
 
     [Fact]
-    public void J20_APromptShowsItsTextOnTheIsland_AndFadesOutWhileThePlayerStandsInIt()
+    public void APromptShowsItsTextOnTheIsland_AndFadesOutWhileThePlayerStandsInIt()
     {
         var island = Make("Tutorial Island", typeof(TutorialIsland)).GetComponent<TutorialIsland>();
         island.texts = new[] { Make("Text 0"), Make("Text 1"), Make("Text 2") };

@@ -8,7 +8,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-// J21 chat channel selector and AppId warning; J22 the menus and small UI pieces, built as their scenes hold them.
+// The chat channel selector and AppId warning; the menus and small UI pieces, built as their scenes hold them.
 public class MenuTests : World
 {
     static void SetPrivate(object target, string field, object value)
@@ -33,7 +33,7 @@ public class MenuTests : World
     }
 
     [Fact]
-    public void J21_Channel_selector_labels_itself_and_shows_its_channel_in_the_chat()
+    public void Channel_selector_labels_itself_and_shows_its_channel_in_the_chat()
     {
         var chat = Make("Chat", typeof(ChatGui)).GetComponent<ChatGui>();
         var selector = Make("Channel Button", typeof(ChannelSelector)).GetComponent<ChannelSelector>();
@@ -48,7 +48,7 @@ public class MenuTests : World
     }
 
     [Fact]
-    public void J21_AppId_checker_warns_until_a_chat_AppId_is_set()
+    public void AppId_checker_warns_until_a_chat_AppId_is_set()
     {
         var checker = Make("AppId Checker", typeof(ChatAppIdCheckerUI)).GetComponent<ChatAppIdCheckerUI>();
         checker.Description = Make("Description", typeof(Text)).GetComponent<Text>();
@@ -61,7 +61,7 @@ public class MenuTests : World
     }
 
     [Fact]
-    public void J22_C_swaps_the_controls_prompt_and_panel()
+    public void C_swaps_the_controls_prompt_and_panel()
     {
         var show = Inactive<ShowControls>("Controls");
         GameObject prompt = Make("Prompt"), panel = Make("Panel");
@@ -84,7 +84,7 @@ public class MenuTests : World
     }
 
     [Fact]
-    public void J22_Tab_cycles_focus_through_the_form_fields()
+    public void Tab_cycles_focus_through_the_form_fields()
     {
         var tab = Make("Form", typeof(TabSwitchFormField)).GetComponent<TabSwitchFormField>();
         tab.fields = Enumerable.Range(0, 3).Select(i => Make("Field " + i, typeof(TMP_InputField)).GetComponent<TMP_InputField>()).ToArray();
@@ -101,7 +101,7 @@ public class MenuTests : World
     }
 
     [Fact]
-    public void J22_Popup_shows_its_text_and_hides()
+    public void Popup_shows_its_text_and_hides()
     {
         var popup = Make("Popup", typeof(Popup)).GetComponent<Popup>();
         popup.messageMesh = Make("Message", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
@@ -114,7 +114,7 @@ public class MenuTests : World
     [Theory]
     [InlineData(RuntimePlatform.WindowsPlayer)]
     [InlineData(RuntimePlatform.WebGLPlayer)]
-    public void J22_YouTube_line_pulses_and_opens_the_channel(RuntimePlatform platform)
+    public void YouTube_line_pulses_and_opens_the_channel(RuntimePlatform platform)
     {
         EngineHost.platform = platform;
         var line = Make("YouTube Line", typeof(RectTransform), typeof(Text));
@@ -140,7 +140,7 @@ public class MenuTests : World
     }
 
     [Fact]
-    public void J22_Explore_mode_loads_GameIsland_offline_with_its_levels()
+    public void Explore_mode_loads_GameIsland_offline_with_its_levels()
     {
         GameGenerator gen = null;
         EngineHost.SetBuildScenes("Launcher", "GameIsland");
@@ -157,7 +157,7 @@ public class MenuTests : World
     [Theory]
     [InlineData("GameIsland")]
     [InlineData("Tutorial Island")]
-    public void J22_Out_of_bounds_defeats_the_player_in_GameIsland_else_puts_it_back(string scene)
+    public void Out_of_bounds_defeats_the_player_in_GameIsland_else_puts_it_back(string scene)
     {
         EngineHost.SetBuildScenes(scene);
         EngineHost.RegisterScene(scene, () => { });
@@ -186,7 +186,7 @@ public class MenuTests : World
     [Theory]
     [InlineData("Level Preview", 0f, 200f, 0f)]
     [InlineData("Tutorial Island", -146f, 0f, -193f)]
-    public void J22_Level_tester_spawns_the_test_player(string scene, float x, float y, float z)
+    public void Level_tester_spawns_the_test_player(string scene, float x, float y, float z)
     {
         EngineHost.SetBuildScenes(scene);
         LevelTester tester = null;
@@ -203,7 +203,7 @@ public class MenuTests : World
     }
 
     [Fact]
-    public void J22_Loading_animation_copies_the_sprite_and_vignette_shows_water()
+    public void Loading_animation_copies_the_sprite_and_vignette_shows_water()
     {
         var go = Make("Loading", typeof(Image), typeof(SpriteRenderer), typeof(LoadingScreenAnimation));
         go.GetComponent<SpriteRenderer>().sprite = new Sprite();
@@ -222,7 +222,7 @@ public class MenuTests : World
     }
 
     [Fact]
-    public void J22_Lobby_panels_and_match_canvases_swap()
+    public void Lobby_panels_and_match_canvases_swap()
     {
         var lobby = Make("Lobby Panels", typeof(LobbyPanelHandler)).GetComponent<LobbyPanelHandler>();
         GameObject[] panels = { lobby.joinPanelHolder = Make("Join"), lobby.gameplayHolder = Make("Gameplay"), lobby.lobbyHolder = Make("Lobby"), lobby.esportsLobby = Make("Esports"), lobby.spectatorHolder = Make("Spectators") };

@@ -69,7 +69,7 @@ public abstract class PlayerScene : World
 
 public class PlayerTests : PlayerScene
 {
-    // J14: the mouse is captured, the player sprints, picks a wand and a potion up, switches to the
+    // The mouse is captured, the player sprints, picks a wand and a potion up, switches to the
     // potion and drinks it, then drops the wand.
     [Fact]
     public void PlayerMovesPicksUpDrinksAndDrops()

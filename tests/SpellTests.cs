@@ -55,7 +55,7 @@ public class SpellTests : PlayerScene
 
     static void Near(Vector3 expected, Vector3 actual) { Assert.True((expected - actual).magnitude < 0.01f, expected + " != " + actual); }
 
-    // J15: Fire1 casts the wand's spell along the aim for the wand's mana; the spell hits the other
+    // Fire1 casts the wand's spell along the aim for the wand's mana; the spell hits the other
     // player through ProjectileHit, goes back to the wand and flies again on the next cast.
     [Fact]
     public void WandFiresASpellThatHitsAPlayerAndFliesAgainFromTheCache()
