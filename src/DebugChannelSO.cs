@@ -97,8 +97,8 @@ public class DebugChannelSO : ScriptableObject
 
         // Each message becomes its own line; an empty array still logs an empty string.
         string l_finalString = "";
-        foreach (var GOOO in _messages)
-            l_finalString += GOOO + "\n";
+        foreach (var message in _messages)
+            l_finalString += message + "\n";
         switch (_severity)
         {
             case Severity.Log:
@@ -152,8 +152,8 @@ public class DebugChannelSO : ScriptableObject
             return;
 
         string l_finalString = "<b>[<color=#" + ColorUtility.ToHtmlStringRGBA(m_channelDisplayColor) + ">" + _sourceType + "</color>]</b> ";
-        foreach (var GOOO in _messages)
-            l_finalString += GOOO + "\n";
+        foreach (var message in _messages)
+            l_finalString += message + "\n";
         switch (_severity)
         {
             case Severity.Log:
@@ -208,8 +208,8 @@ public class DebugChannelSO : ScriptableObject
             return;
 
         string l_finalString = "<b>[<color=#" + ColorUtility.ToHtmlStringRGBA(m_channelDisplayColor) + ">" + _sourceType.GetType().ToString() + "</color>]</b> ";
-        foreach (var GOOO in _messages)
-            l_finalString += GOOO + "\n";
+        foreach (var message in _messages)
+            l_finalString += message + "\n";
         switch (_severity)
         {
             case Severity.Log:
@@ -278,8 +278,8 @@ public class DebugChannelSO : ScriptableObject
     public static void OverrideRaise(string _sourceType, string[] _messages, Severity _severity = Severity.Log)
     {
         string l_finalString = "<b>[" + _sourceType + "]</b> ";
-        foreach (var GOOO in _messages)
-            l_finalString += GOOO + "\n";
+        foreach (var message in _messages)
+            l_finalString += message + "\n";
         switch (_severity)
         {
             case Severity.Log:
@@ -301,8 +301,8 @@ public class DebugChannelSO : ScriptableObject
     public static void OverrideRaise(string _sourceType, string[] _messages, Color _color, Severity _severity = Severity.Log)
     {
         string l_finalString = "<b>[<color=#" + ColorUtility.ToHtmlStringRGBA(_color) + ">" + _sourceType + "</color>]</b> ";
-        foreach (var GOOO in _messages)
-            l_finalString += GOOO + "\n";
+        foreach (var message in _messages)
+            l_finalString += message + "\n";
         switch (_severity)
         {
             case Severity.Log:
@@ -370,8 +370,8 @@ public class DebugChannelSO : ScriptableObject
     public static void OverrideRaise(Object _sourceType, string[] _messages, Severity _severity = Severity.Log)
     {
         string l_finalString = "<b>[" + _sourceType.GetType().ToString() + "]</b> ";
-        foreach (var GOOO in _messages)
-            l_finalString += GOOO + "\n";
+        foreach (var message in _messages)
+            l_finalString += message + "\n";
         switch (_severity)
         {
             case Severity.Log:
@@ -393,8 +393,8 @@ public class DebugChannelSO : ScriptableObject
     public static void OverrideRaise(Object _sourceType, string[] _messages, Color _color, Severity _severity = Severity.Log)
     {
         string l_finalString = "<b>[<color=#" + ColorUtility.ToHtmlStringRGBA(_color) + ">" + _sourceType.GetType().ToString() + "</color>]</b> ";
-        foreach (var GOOO in _messages)
-            l_finalString += GOOO + "\n";
+        foreach (var message in _messages)
+            l_finalString += message + "\n";
         switch (_severity)
         {
             case Severity.Log:

@@ -134,13 +134,13 @@ public class LootChestScript : MonoBehaviour
     /// This climbs while the parent still carries the tag and returns the topmost tagged Transform
     /// in that unbroken chain.
     /// </summary>
-    Transform GetHighestParentWithTag(Transform _child, string _llamaTag)
+    Transform GetHighestParentWithTag(Transform _child, string _tag)
     {
         if (_child.transform.parent)
         {
-            if (_child.transform.parent.tag == _llamaTag)
+            if (_child.transform.parent.tag == _tag)
             {
-                return GetHighestParentWithTag(_child.transform.parent, _llamaTag);
+                return GetHighestParentWithTag(_child.transform.parent, _tag);
             }
             else
             {
@@ -329,7 +329,7 @@ public class LootChestScript : MonoBehaviour
             }
             else if(!PhotonNetwork.IsConnected)
             {
-                thisItem = Instantiate(chestItems[i], pos, chestItems[i].transform.rotation) as GameObject;
+                thisItem = Instantiate(chestItems[i], pos, chestItems[i].transform.rotation);
             }
             
             if(thisItem)

@@ -274,7 +274,7 @@ public class MaterialDrainValue : MonoBehaviour
             // Criss-cross through the objects colors and compare them to the existing colors in the player energy list
             for (int i = 0; i < m_objColors.Count; i++)
             {
-                bool addColorInstead = false;
+                bool colorMatched = false;
                 // Only entries that existed before this call are compared, so colours added inside
                 // this loop are never merged with each other.
                 for (int j = 0; j < numEnergiesInList; j++)
@@ -283,13 +283,13 @@ public class MaterialDrainValue : MonoBehaviour
                     if (_receivingPlayer.BuildEnergies.list[j].color == m_objColors[i])
                     {
                         _receivingPlayer.BuildEnergies.list[j].AddEnergy(_receivingPlayer.gainedEnergy);
-                        addColorInstead = true;
+                        colorMatched = true;
                         break;
                     }
                 }
 
                 // If there is no matching color in the player energy list, just add it
-                if (!addColorInstead)
+                if (!colorMatched)
                 {
                     _receivingPlayer.BuildEnergies.list.Add(new Energy(m_objColors[i], _receivingPlayer.gainedEnergy));
                 }

@@ -120,7 +120,7 @@ public class PlayFabUserAuthenticationController : MonoBehaviour
             SharedUserLogin.TitleId = PlayFabSettings.TitleId;
             // Set before the call so the error callback can tell this probe from a real login.
             otherUserCheck = true;
-            PlayFabClientAPI.LoginWithPlayFab(SharedUserLogin, setDefaultResult =>
+            PlayFabClientAPI.LoginWithPlayFab(SharedUserLogin, loginResult =>
             {
                 // If this succeeds, the form stays on the referral step and otherUserCheck stays
                 // set.
@@ -291,24 +291,24 @@ public class PlayFabUserAuthenticationController : MonoBehaviour
 
     void SetNewUserDataDefaults(Dictionary<string, UserDataRecord> userData)
     {
-        Dictionary<string, string> retrievedData = new Dictionary<string, string>();
+        Dictionary<string, string> missingDefaults = new Dictionary<string, string>();
         //Does this player already have data set for any of the available stats
         foreach (var defaultValue in defaultUserData)
         {
             // Only keys absent on the server are sent, so existing values are never overwritten.
-            if (!userData.ContainsKey(defaultValue.Key)) { retrievedData.Add(defaultValue.Key, defaultValue.Value); }
+            if (!userData.ContainsKey(defaultValue.Key)) { missingDefaults.Add(defaultValue.Key, defaultValue.Value); }
         }
         // if not, then add that data to an updateDataRequest payload, to be sent later this method
-        if (retrievedData.Count > 0)
+        if (missingDefaults.Count > 0)
         {
-            foreach (var userDatum in retrievedData)
+            foreach (var userDatum in missingDefaults)
             {
                 DebugChannelSO.OverrideRaise(this, userDatum.Key + ":" + userDatum.Value, new Color(0.71875f, 0.52734375f, 0), DebugChannelSO.Severity.Log);
             }
             //send a request to update the user's data to match any previously absent values
             PlayFabClientAPI.UpdateUserData(new UpdateUserDataRequest()
             {
-                Data = retrievedData,
+                Data = missingDefaults,
             }, setDefaultResult =>
             {
                 print("success setting new defaults");
@@ -507,23 +507,23 @@ public class PlayFabUserAuthenticationController : MonoBehaviour
     {
 
         string message = "Please enter your ";
-        bool oldMessage = false;
+        bool fieldMissing = false;
         // Both fields empty gives "Please enter your username and password".
         if(username.Length <= 0)
         {
             message += "username ";
-            oldMessage = true;
+            fieldMissing = true;
         }
         if (pass.Length <= 0)
         {
-            if(oldMessage)
+            if(fieldMissing)
             {
                 message += "and ";
             }
             message += "password";
-            oldMessage = true;
+            fieldMissing = true;
         }
-        if(oldMessage)
+        if(fieldMissing)
         {
             MakePopup(message);
             return false;

@@ -213,9 +213,7 @@ public class PlayerBase : MonoBehaviourPunCallbacks
                 Hashtable tempHash = new Hashtable();
                 tempHash.Add("remaining", true);
 
-                Hashtable propToSet = tempHash;
-
-                PhotonNetwork.LocalPlayer.SetCustomProperties(propToSet);
+                PhotonNetwork.LocalPlayer.SetCustomProperties(tempHash);
             }
         }
     }
@@ -672,9 +670,7 @@ public class PlayerBase : MonoBehaviourPunCallbacks
             Hashtable tempHash = new Hashtable();
             tempHash.Add("remaining", false);
 
-            Hashtable propToSet = tempHash;
-
-            PhotonNetwork.LocalPlayer.SetCustomProperties(propToSet);
+            PhotonNetwork.LocalPlayer.SetCustomProperties(tempHash);
         }
         Animator.SetLayerWeight(1, 0);
         Animator.SetLayerWeight(2, 0);
@@ -1171,8 +1167,7 @@ public class PlayerBase : MonoBehaviourPunCallbacks
 
     void UpdateHUDValues()
     {
-        float _healthD1 = 0;
-        float _manaD1 = 0;
+        float _chargeWidth = 0;
         //Health
         if (HealthBar)
         {
@@ -1190,9 +1185,9 @@ public class PlayerBase : MonoBehaviourPunCallbacks
         //Charge
         if (ChargeBar)
         {
-            _manaD1 = (ActiveWand != null && ActiveWandScript)? 2.5f * ActiveWandScript.ManaCharged: 0;
-            _manaD1 = Mathf.Clamp(_manaD1, 0, 250);
-            ChargeBar.sizeDelta = new Vector2(_manaD1, ChargeBar.sizeDelta.y);
+            _chargeWidth = (ActiveWand != null && ActiveWandScript)? 2.5f * ActiveWandScript.ManaCharged: 0;
+            _chargeWidth = Mathf.Clamp(_chargeWidth, 0, 250);
+            ChargeBar.sizeDelta = new Vector2(_chargeWidth, ChargeBar.sizeDelta.y);
         }
         //Energy
         if (EnergyBar)
@@ -1329,7 +1324,7 @@ public class PlayerBase : MonoBehaviourPunCallbacks
         //Locally
         if (IsNetworkPlayer())
         {
-            Inventory.RemoveAll(GameObject => GameObject == null);
+            Inventory.RemoveAll(_slotItem => _slotItem == null);
             return;
         }
         PhotonView _itemView = _item.GetComponent<PhotonView>();
@@ -1476,13 +1471,13 @@ public class PlayerBase : MonoBehaviourPunCallbacks
             return;
         }
 
-        foreach (GameObject var in Inventory)
+        foreach (GameObject _item in Inventory)
         {
-            if (var && var.GetPhotonView())//Find the correct item to switch to & set it as active
+            if (_item && _item.GetPhotonView())//Find the correct item to switch to & set it as active
             {
-                if (var.GetPhotonView().ViewID == itemID)
+                if (_item.GetPhotonView().ViewID == itemID)
                 {
-                    SetActiveItem(var);
+                    SetActiveItem(_item);
                     return;
                 }
             }

@@ -116,7 +116,7 @@ public static class PlayfabCloudScriptAPI
             FunctionParameter = new { completedMatches },
             GeneratePlayStreamEvent = true
         };
-        PlayFabClientAPI.ExecuteCloudScript(request, OnSuccessfulSomething, OnErrorShared);
+        PlayFabClientAPI.ExecuteCloudScript(request, OnStatisticSetSuccess, OnErrorShared);
     }
 
     public static void SetWins(int wins)
@@ -127,7 +127,7 @@ public static class PlayfabCloudScriptAPI
             FunctionParameter = new { wins },
             GeneratePlayStreamEvent = true
         };
-        PlayFabClientAPI.ExecuteCloudScript(request, OnSuccessfulSomething, OnErrorShared);
+        PlayFabClientAPI.ExecuteCloudScript(request, OnStatisticSetSuccess, OnErrorShared);
     }
     public static void SetDefeats(int defeats)
     {
@@ -137,12 +137,12 @@ public static class PlayfabCloudScriptAPI
             FunctionParameter = new { defeats },
             GeneratePlayStreamEvent = true
         };
-        PlayFabClientAPI.ExecuteCloudScript(request, OnSuccessfulSomething, OnErrorShared);
+        PlayFabClientAPI.ExecuteCloudScript(request, OnStatisticSetSuccess, OnErrorShared);
     }
 
 
 
-    static void OnSuccessfulSomething(ExecuteCloudScriptResult result)
+    static void OnStatisticSetSuccess(ExecuteCloudScriptResult result)
     {
     }
 }

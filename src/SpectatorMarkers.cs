@@ -54,20 +54,20 @@ public class SpectatorMarkers : MonoBehaviour
 
 	void AssignAndDisplayMarkers()
 	{
-		GameObject[] playerMarkerMarkers = GameObject.FindGameObjectsWithTag("Player Marker");
+		GameObject[] markerObjects = GameObject.FindGameObjectsWithTag("Player Marker");
 
-		if (playerMarkerMarkers == null) { return; }
+		if (markerObjects == null) { return; }
 
 		// Tagged markers are paired with playerMarkers by index, in the order
 		// FindGameObjectsWithTag returns them. The list needs at least as many entries as tagged
 		// objects. isAssigned makes each colour apply once.
-		for (int i = 0; i < playerMarkerMarkers.Length; i++)
+		for (int i = 0; i < markerObjects.Length; i++)
 		{
 			if(!playerMarkers[i].isAssigned)
 			{
-				playerMarkerMarkers[i].GetComponent<SpriteRenderer>().color = playerMarkers[i].markerColor;
+				markerObjects[i].GetComponent<SpriteRenderer>().color = playerMarkers[i].markerColor;
 				playerMarkers[i].isAssigned = true;
-				playerMarkerMarkers[i].GetComponent<SpriteRenderer>().enabled = true;
+				markerObjects[i].GetComponent<SpriteRenderer>().enabled = true;
 			}
 		}
 	}
