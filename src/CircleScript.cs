@@ -307,7 +307,7 @@ public class CircleScript : MonoBehaviour
 
                 if (circleTimeDisplay)
                 {
-                    circleTimeDisplay.SetNextStormTime((float)Time.unscaledTime + stormTimes[circleNum]);
+                    circleTimeDisplay.SetNextStormTime(Time.unscaledTime + stormTimes[circleNum]);
                 }
 
                 yield return new WaitForSecondsRealtime(stormTimes[circleNum]);
@@ -435,7 +435,7 @@ public class CircleScript : MonoBehaviour
 
                 if (circleTimeDisplay)
                 {
-                    circleTimeDisplay.SetNextStormTime((float)Time.unscaledTime + stormTimes[3]);
+                    circleTimeDisplay.SetNextStormTime(Time.unscaledTime + stormTimes[3]);
                 }
                 yield return new WaitForSecondsRealtime(stormTimes[3]);
 

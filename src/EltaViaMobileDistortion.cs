@@ -10,14 +10,14 @@ public class EltaViaMobileDistortion : MonoBehaviour
 	}
 	void Update()
 	{
-		Vector4 waveAndDistance1 = Material.GetVector("_WaveAndDistance");
-		float offset = waveAndDistance1.w;
+		Vector4 waveAndDistance = Material.GetVector("_WaveAndDistance");
+		float offset = waveAndDistance.w;
 
 		// The step scales with w and a random factor, so w = 0 freezes the ripple. x rises and y
 		// falls by the same amount.
 		float speed = Time.deltaTime * 0.1f * offset * UnityEngine.Random.value;
-		waveAndDistance1.x += speed;
-		waveAndDistance1.y -= speed;
-		Material.SetVector("_WaveAndDistance", new Vector4(waveAndDistance1.x, waveAndDistance1.y, waveAndDistance1.z, waveAndDistance1.w));
+		waveAndDistance.x += speed;
+		waveAndDistance.y -= speed;
+		Material.SetVector("_WaveAndDistance", waveAndDistance);
 	}
 }

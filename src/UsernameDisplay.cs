@@ -74,14 +74,13 @@ public class UsernameDisplay : MonoBehaviour {
 	{
 		float distance = Vector3.Distance(this.transform.position, Camera.main.transform.position);
 
-		// These literals equal minSize and maxSize.
 		if(distance > maxDist)
 		{
-			return 16;
+			return minSize;
 		}
 		else if(distance < minDist)
 		{
-			return 24;
+			return maxSize;
 		}
 
 		float slope = (minSize - maxSize) / (maxDist - minDist);

@@ -182,7 +182,7 @@ namespace Photon.Pun
             instantiatingOwner = owner;
             try
             {
-                var go = (GameObject)UnityEngine.Object.Instantiate(prefab, position, rotation);
+                var go = UnityEngine.Object.Instantiate(prefab, position, rotation);
                 foreach (var view in go.GetComponentsInChildren<PhotonView>(true)) view.Ensure();
                 return go;
             }
